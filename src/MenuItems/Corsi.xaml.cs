@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ZenbeRo.MenuItems
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Corsi : ContentPage
+    {
+        public Corsi()
+        {
+            // Builds the layout from Corsi.xaml; without it the page stays blank.
+            InitializeComponent();
+        }
+    }
+}

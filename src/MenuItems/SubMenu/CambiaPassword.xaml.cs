@@ -1,0 +1,84 @@
+using System;
+using Xamarin.Forms;
+using ZenbeRo.MenuItems.Views;
+using Acr.UserDialogs;
+using MySql.Data.MySqlClient;
+using Xamarin.Forms.Xaml;
+
+namespace ZenbeRo.MenuItems.SubMenu
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CambiaPassword : ContentPage
+    {
+        Tesserato t;
+        public CambiaPassword(Tesserato t)
+        {
+            InitializeComponent();
+            this.t = t;
+        }
+
+        private async void Button_Clicked(object sender, EventArgs e)
+        {
+            if(nuova.Text.Contains(" ") || conferma.Text.Contains(" "))
+            {                
+                await UserDialogs.Instance.AlertAsync("La password non può contenere spazi", "Errore");
+                nuova.Text = "";
+                conferma.Text = "";
+            }
+            else
+                if (nuova.Text != conferma.Text)
+            {
+                await UserDialogs.Instance.AlertAsync("Le password non corrispondono", "Errore");
+                nuova.Text = "";
+                conferma.Text = "";
+            }
+            else
+            {
+                MySqlConnection con = new MySqlConnection(App.GetDatabaseParams());
+                MySqlCommand comm;
+                try
+                {
+                    if (con.State == System.Data.ConnectionState.Closed)
+                    {
+                        con.Open();
+                        comm = new MySqlCommand("SELECT Password FROM Tesserati WHERE NumeroTessera=@numero", con);
+                        comm.Parameters.AddWithValue("@numero", t.NumeroTessera);
+                        using (MySqlDataReader reader = comm.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                if (vecchia.Text != (String)reader[0])
+                                {
+                                    throw new PasswordException();
+                                }
+                            }
+
+                        }
+                        comm = new MySqlCommand("UPDATE Tesserati SET Password=@nuovaPassword WHERE NumeroTessera=@numero", con);
+                        comm.Parameters.AddWithValue("@numero", t.NumeroTessera);
+                        comm.Parameters.AddWithValue("@nuovaPassword", nuova.Text);
+                        comm.ExecuteNonQuery();
+                        await UserDialogs.Instance.AlertAsync("Password modificata");
+                    }
+                }
+                catch (MySqlException MySqlEx)
+                {
+                    await UserDialogs.Instance.AlertAsync("Errore " + MySqlEx.Number + ": " + MySqlEx.Message, "Errore");
+                    return;
+                }
+                catch (PasswordException)
+                {
+                    await UserDialogs.Instance.AlertAsync("La vecchia password non corrisponde", "Errore");
+                    vecchia.Text = "";
+                    nuova.Text = "";
+                    conferma.Text = "";
+                    return;
+                }
+                finally
+                {
+                    con.Close();
+                }
+            }
+        }
+    }
+}

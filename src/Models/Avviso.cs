@@ -1,0 +1,8 @@
+namespace ZenbeRo.Models
+{
+    public class Avviso
+    {
+        public string Titolo { get; set; }
+        public string Descrizione { get; set; }
+    }
+}
