@@ -42,7 +42,8 @@ namespace ZenbeRo
    
         public static string GetDatabaseParams()
         {
-            return "server=db.example;Port=3306;database=zenbero;User Id=admin;Password=<DB_PASSWORD>;charset=utf8";      
+            return Environment.GetEnvironmentVariable("ZENBERO_DB") ??
+                "server=db.example;Port=3306;database=zenbero;User Id=admin;Password=<DB_PASSWORD>;charset=utf8";      
         }
     }
 }

@@ -10,7 +10,6 @@ using Plugin.Messaging;
 using Acr.UserDialogs;
 using ZenbeRo.MenuItems.SubMenu;
 using ZenbeRo.MenuItems.Views;
-using Acr.UserDialogs.Infrastructure;
 
 namespace ZenbeRo.MenuItems
 {

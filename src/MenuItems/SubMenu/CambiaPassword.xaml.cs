@@ -4,6 +4,7 @@ using ZenbeRo.MenuItems.Views;
 using Acr.UserDialogs;
 using MySql.Data.MySqlClient;
 using Xamarin.Forms.Xaml;
+using ZenbeRo.Eccezioni;
 
 namespace ZenbeRo.MenuItems.SubMenu
 {

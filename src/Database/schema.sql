@@ -1,0 +1,108 @@
+-- ZenbeRo database (MariaDB). The pages read many tables by column position, so every table keeps
+-- the column order below. Ruolo holds the AccountType number as text: '0' creator, '1' superadmin,
+-- '2' admin, '3' receptionist, '4' istruttore, '5' tesserato.
+
+CREATE TABLE IF NOT EXISTS Tesserati (
+    NumeroTessera INT NOT NULL PRIMARY KEY,
+    Cognome VARCHAR(100) NOT NULL,
+    Nome VARCHAR(100) NOT NULL,
+    Email VARCHAR(200) NULL,
+    Password VARCHAR(100) NOT NULL,
+    DataNascita DATE NOT NULL,
+    CodiceFiscale VARCHAR(16) NOT NULL,
+    Telefono VARCHAR(30) NULL,
+    Ruolo VARCHAR(20) NOT NULL DEFAULT '5',
+    Istruttore VARCHAR(20) NULL,
+    ImmagineProfilo LONGBLOB NULL,
+    RichiestaCambioIstruttore TINYINT(1) NOT NULL DEFAULT 0,
+    ScadenzaAbbonamento DATE NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Schede (
+    NumeroTessera INT NOT NULL,
+    NumeroProgramma INT NOT NULL,
+    DataInizio DATE NOT NULL,
+    DataFine DATE NOT NULL,
+    Obiettivo VARCHAR(50) NOT NULL,
+    NumeroSedute INT NOT NULL,
+    Esercizi TEXT NULL,
+    EserciziTuttiIGiorni TEXT NULL,
+    Istruttore VARCHAR(20) NULL,
+    Rinnovare TINYINT(1) NOT NULL DEFAULT 0,
+    PRIMARY KEY (NumeroTessera, NumeroProgramma)
+);
+
+CREATE TABLE IF NOT EXISTS SchedePredefinite (
+    Sesso VARCHAR(10) NOT NULL,
+    Obiettivo VARCHAR(50) NOT NULL,
+    Livello VARCHAR(50) NOT NULL,
+    NumeroSedute INT NOT NULL,
+    NumeroLivello INT NOT NULL,
+    Esercizi TEXT NOT NULL,
+    EserciziTuttiIGiorni TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS PrenotazioniOggi (
+    NumeroTessera INT NOT NULL PRIMARY KEY,
+    `07:00` INT NULL, `08:30` INT NULL, `10:00` INT NULL, `11:30` INT NULL, `13:00` INT NULL,
+    `14:30` INT NULL, `16:00` INT NULL, `17:30` INT NULL, `19:00` INT NULL, `20:30` INT NULL,
+    Checked INT NOT NULL DEFAULT 0,
+    Nome VARCHAR(200) NULL
+);
+
+CREATE TABLE IF NOT EXISTS PrenotazioniDomani LIKE PrenotazioniOggi;
+
+CREATE TABLE IF NOT EXISTS Esercizi (
+    Nome VARCHAR(100) NOT NULL,
+    GruppoMuscolare VARCHAR(100) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Volumi (
+    Volume VARCHAR(50) NOT NULL PRIMARY KEY
+);
+
+CREATE TABLE IF NOT EXISTS Avvisi (
+    Nome VARCHAR(200) NOT NULL,
+    Descrizione TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Servizi (
+    Nome VARCHAR(200) NOT NULL,
+    Descrizione TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Promozioni (
+    Nome VARCHAR(50) NOT NULL PRIMARY KEY,
+    Immagine LONGBLOB NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Calendari LIKE Promozioni;
+
+CREATE TABLE IF NOT EXISTS Immagini LIKE Promozioni;
+
+CREATE TABLE IF NOT EXISTS GiorniChiusura (
+    Giorno DATE NOT NULL PRIMARY KEY
+);
+
+-- The rows that the UPDATEs of Amministrazione expect, each holding a blank 1x1 PNG until an
+-- administrator uploads the real image.
+INSERT IGNORE INTO Promozioni VALUES ('Promozione', X'89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63F8FFFF3F0005FE02FE0DEF46B80000000049454E44AE426082');
+INSERT IGNORE INTO Calendari VALUES ('Calendario', X'89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63F8FFFF3F0005FE02FE0DEF46B80000000049454E44AE426082');
+INSERT IGNORE INTO Immagini VALUES ('NormeIgieniche', X'89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63F8FFFF3F0005FE02FE0DEF46B80000000049454E44AE426082');
+INSERT IGNORE INTO Immagini VALUES ('ImmagineProfiloPredefinita', X'89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63F8FFFF3F0005FE02FE0DEF46B80000000049454E44AE426082');
+
+INSERT IGNORE INTO Volumi VALUES ('3x8'), ('3x10'), ('3x12'), ('4x8'), ('4x10'), ('5x5');
+
+-- At midnight tomorrow's bookings become today's, and tomorrow starts empty.
+DELIMITER //
+CREATE OR REPLACE PROCEDURE CambioGiorno()
+BEGIN
+    DELETE FROM PrenotazioniOggi;
+    INSERT INTO PrenotazioniOggi SELECT * FROM PrenotazioniDomani;
+    DELETE FROM PrenotazioniDomani;
+END //
+DELIMITER ;
+
+CREATE OR REPLACE EVENT CambioGiornoPrenotazioni
+    ON SCHEDULE EVERY 1 DAY STARTS CURRENT_DATE + INTERVAL 1 DAY
+    DO CALL CambioGiorno();
