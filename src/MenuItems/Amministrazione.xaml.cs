@@ -125,7 +125,7 @@ namespace ZenbeRo.MenuItems
             else
             {
                 int indexCombo = 1 + index * 4;
-                if ((int)MenuPage.mioAccount.Ruolo > ((Picker)elementi[indexCombo]).SelectedIndex + 1)
+                if ((int)MenuPage.mioAccount.Ruolo >= ((Picker)elementi[indexCombo]).SelectedIndex + 1)
                 {
                     await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Privilegi insufficienti", "Errore");
                 }
@@ -278,6 +278,19 @@ namespace ZenbeRo.MenuItems
                 {
                     con.Close();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Gestore dell'evento click. Apre la pagina del filepicker per scegliere il file degli esercizi
+        /// (una riga "nome;gruppo" per esercizio) e li carica nel database
+        /// </summary>
+        private async void CaricaEsercizi(object sender, EventArgs e)
+        {
+            var fileData = await CrossFilePicker.Current.PickFile(new string[] { ".csv" });
+            if (fileData != null)
+            {
+                new Models.ParserExcelEsercizi().Metodo(fileData);
             }
         }
 

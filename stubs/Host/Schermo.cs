@@ -149,8 +149,11 @@ namespace ZenbeRo.Host
         {
             usabili.Clear();
             var page = PaginaVisibile();
+            // A page with no title of its own shows the title of the page that holds it.
+            string titolo = page.Title;
+            if (string.IsNullOrEmpty(titolo) && page.Parent is Page contenitore) titolo = contenitore.Title;
             Console.WriteLine();
-            Console.WriteLine("==== " + (page.Title ?? ""));
+            Console.WriteLine("==== " + titolo);
             foreach (var voce in page.ToolbarItems)
                 Usabile(voce, voce.Text, "");
             if (page is ContentPage cp && cp.Content != null)
@@ -208,7 +211,8 @@ namespace ZenbeRo.Host
                     ViewCell vc => string.Join(" | ", Testi(vc.View)),
                     _ => cella.BindingContext?.ToString()
                 };
-                Usabile((lv, i, cella), testo, rientro, "riga: " + testo);
+                bool scelta = lv.SelectedItem != null && lv.SelectedItem == cella.BindingContext;
+                Usabile((lv, i, cella), testo, rientro, (scelta ? "riga scelta: " : "riga: ") + testo);
                 if (cella is ViewCell conVista) Visita(conVista.View, rientro + "    ", true);
                 foreach (var azione in cella.ContextActions)
                     Usabile(azione, azione.Text, rientro + "    ");
@@ -235,13 +239,16 @@ namespace ZenbeRo.Host
             {
                 case FileImageSource f: return f.File;
                 case StreamImageSource s:
-                    using (var stream = s.Stream(CancellationToken.None).Result)
+                    try
                     {
-                        if (stream == null) return "nessuna";
-                        var copia = new MemoryStream();
-                        stream.CopyTo(copia);
-                        return copia.Length + " byte";
+                        using (var stream = s.Stream(CancellationToken.None).Result)
+                        {
+                            var copia = new MemoryStream();
+                            stream.CopyTo(copia);
+                            return copia.Length + " byte";
+                        }
                     }
+                    catch (Exception) { return "non leggibile"; }
                 case null: return "nessuna";
                 default: return source.ToString();
             }
