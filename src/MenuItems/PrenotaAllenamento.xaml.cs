@@ -70,7 +70,7 @@ namespace ZenbeRo.MenuItems
                                 {
                                     if (reader[i] != null && reader[i] != DBNull.Value)
                                         prenotazioniAttive.Add("Allenamento prenotato per data: " + DateTime.Today.ToString("dd/MM")
-                                            + ", " + fasciaOraria.Items[i - 1]);
+                                            + ", " + fasceOrarie[i - 1]);
                                 }
                             }
                         }
@@ -86,7 +86,7 @@ namespace ZenbeRo.MenuItems
                                 {
                                     if (reader[i] != null && reader[i] != DBNull.Value)
                                         prenotazioniAttive.Add("Allenamento prenotato per data: " + DateTime.Today.AddDays(1).ToString("dd/MM")
-                                            + ", " + fasciaOraria.Items[i - 1]);
+                                            + ", " + fasceOrarie[i - 1]);
                                 }
                             }
                         }
