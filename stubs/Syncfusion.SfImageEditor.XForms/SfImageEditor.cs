@@ -68,11 +68,13 @@ namespace Syncfusion.SfImageEditor.XForms
             set => SetValue(ToolbarSettingsProperty, value);
         }
 
-        async void Salva(object sender, EventArgs e)
+        // The stream is read at once, on the main thread, so that the handlers run before the next
+        // command.
+        void Salva(object sender, EventArgs e)
         {
             Stream stream;
             if (Source is StreamImageSource daStream)
-                stream = await daStream.Stream(CancellationToken.None);
+                stream = daStream.Stream(CancellationToken.None).Result;
             else if (Source is FileImageSource daFile)
                 stream = File.OpenRead(daFile.File);
             else
