@@ -187,7 +187,7 @@ namespace ZenbeRo.Host
                 case DatePicker dp: Usabile(dp, null, rientro, "data: " + dp.Date.ToString("dd/MM/yyyy")); return;
                 case Picker pk:
                     var voci = pk.Items.Select((v, i) => "(" + i + ") " + v);
-                    Usabile(pk, pk.Title, rientro, (pk.Title ?? "scelta") + ": " + (pk.SelectedItem != null ? pk.Items[pk.SelectedIndex] : "-") + "  { " + string.Join("  ", voci) + " }");
+                    Usabile(pk, pk.Title, rientro, (pk.Title ?? "scelta") + ": " + (pk.SelectedIndex >= 0 && pk.SelectedIndex < pk.Items.Count ? pk.Items[pk.SelectedIndex] : "-") + "  { " + string.Join("  ", voci) + " }");
                     return;
                 case Image im:
                     if (!soloControlli) Console.WriteLine(rientro + "immagine: " + NomeImmagine(im.Source));
