@@ -97,8 +97,9 @@ namespace ZenbeRo.MenuItems.SubMenu
 		void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
 		{
 			var box = (CheckBox)sender;
-			// Skips events raised before the binding has set the card number.
-			if (box.ClassId != null)
+			// Skips events raised before the binding has set the card number, and those raised when
+			// the search replaces the list and the old rows lose their booking.
+			if (box.ClassId != null && box.BindingContext != null)
 			{
 				AggiornaCheckDB(box.ClassId, box.IsChecked);
 			}
