@@ -174,8 +174,7 @@ namespace ZenbeRo.Host
             switch (e)
             {
                 case Label l:
-                    string testo = l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
-                    if (!soloControlli && !string.IsNullOrEmpty(testo)) Console.WriteLine(rientro + testo);
+                    if (!soloControlli && !string.IsNullOrEmpty(Testo(l))) Console.WriteLine(rientro + Testo(l));
                     return;
                 case Button b: Usabile(b, b.Text, rientro); return;
                 case ImageButton ib: Usabile(ib, NomeImmagine(ib.Source), rientro, "<immagine " + NomeImmagine(ib.Source) + ">"); return;
@@ -224,14 +223,16 @@ namespace ZenbeRo.Host
             if (e is VisualElement ve && !ve.IsVisible) yield break;
             if (e is Label l)
             {
-                string testo = l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
-                if (!string.IsNullOrEmpty(testo)) yield return testo;
+                if (!string.IsNullOrEmpty(Testo(l))) yield return Testo(l);
                 yield break;
             }
             foreach (var figlio in ((IElementController)e).LogicalChildren)
                 foreach (var testo in Testi(figlio))
                     yield return testo;
         }
+
+        static string Testo(Label l) =>
+            l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text;
 
         static string NomeImmagine(ImageSource source)
         {
