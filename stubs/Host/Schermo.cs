@@ -174,7 +174,8 @@ namespace ZenbeRo.Host
             switch (e)
             {
                 case Label l:
-                    if (!soloControlli && !string.IsNullOrEmpty(Testo(l))) Console.WriteLine(rientro + Testo(l));
+                    if (!soloControlli)
+                        foreach (string testo in Testi(l)) Console.WriteLine(rientro + testo);
                     return;
                 case Button b: Usabile(b, b.Text, rientro); return;
                 case ImageButton ib: Usabile(ib, NomeImmagine(ib.Source), rientro, "<immagine " + NomeImmagine(ib.Source) + ">"); return;
@@ -223,7 +224,8 @@ namespace ZenbeRo.Host
             if (e is VisualElement ve && !ve.IsVisible) yield break;
             if (e is Label l)
             {
-                if (!string.IsNullOrEmpty(Testo(l))) yield return Testo(l);
+                string testo = Testo(l);
+                if (!string.IsNullOrEmpty(testo)) yield return testo;
                 yield break;
             }
             foreach (var figlio in ((IElementController)e).LogicalChildren)
@@ -266,7 +268,8 @@ namespace ZenbeRo.Host
         {
             string[] parti = riga.Split(' ', 2);
             string argomenti = parti.Length > 1 ? parti[1] : "";
-            var md = Catena(Application.Current.MainPage).OfType<MasterDetailPage>().LastOrDefault();
+            var catena = Catena(Application.Current.MainPage);
+            var md = catena.OfType<MasterDetailPage>().LastOrDefault();
             switch (parti[0])
             {
                 case "esci": finito = true; return;
@@ -276,12 +279,12 @@ namespace ZenbeRo.Host
                     return;
                 case "indietro":
                     if (md != null && md.IsPresented) { md.IsPresented = false; return; }
-                    var nav = Catena(Application.Current.MainPage).OfType<NavigationPage>().LastOrDefault(n => n.StackDepth > 1);
+                    var nav = catena.OfType<NavigationPage>().LastOrDefault(n => n.StackDepth > 1);
                     if (nav != null) nav.PopAsync();
                     else Console.WriteLine("Nessuna pagina precedente");
                     return;
                 case "avanti":
-                    var car = Catena(Application.Current.MainPage).OfType<CarouselPage>().LastOrDefault();
+                    var car = catena.OfType<CarouselPage>().LastOrDefault();
                     int indice = car == null ? -1 : car.Children.IndexOf(car.CurrentPage);
                     if (car != null && indice < car.Children.Count - 1) car.CurrentPage = car.Children[indice + 1];
                     else Console.WriteLine("Nessuna pagina successiva");
