@@ -123,9 +123,17 @@ namespace ZenbeRo.Tests
         public void CambiaPasswordValeAlProssimoAccesso()
         {
             Tesserato(5);
+            string[] cambia = { "menu", "tocca Profilo", "tocca Cambia password", "scrivi 1 pw", "scrivi 2 nuova", "scrivi 3 nuova", "tocca 4" };
 
-            Assert.Contains("*** Password modificata", Usa(Accedi(5).Concat(new[] { "menu", "tocca Profilo", "tocca Cambia password", "scrivi 1 pw", "scrivi 2 nuova", "scrivi 3 nuova", "tocca 4" }).ToArray()));
+            Assert.Contains("*** Password modificata", Usa(Accedi(5).Concat(cambia).ToArray()));
+            Assert.Equal("", Settings.PasswordSalvata);
             Assert.Contains("==== Prenota un allenamento", Usa(Accedi(5, "nuova")));
+
+            Tesserato(6);
+            Usa(new[] { "scrivi 1 6", "scrivi 2 pw", "tocca 3", "tocca Login" }.Concat(cambia).ToArray());
+            LoginPage.tesserato = null; // the next start is a new process, signed in as nobody yet
+
+            Assert.StartsWith("\n==== Prenota un allenamento", Usa());
         }
 
         [Fact]
@@ -151,13 +159,11 @@ namespace ZenbeRo.Tests
         public void RicaricaDatiPersonaliRileggeLAccount()
         {
             Tesserato(5);
-            Sql("UPDATE Tesserati SET Nome='Marco' WHERE NumeroTessera=5");
 
-            Usa(Accedi(5).Concat(new[] { "menu", "tocca Profilo" }).ToArray());
-            Sql("UPDATE Tesserati SET Cognome='Neri' WHERE NumeroTessera=5");
-            Usa(Accedi(5).Concat(new[] { "menu", "tocca Profilo", "tocca Ricarica dati personali" }).ToArray());
+            Usa(Accedi(5).Concat(new[] { "menu", "tocca Profilo", "tocca Cambia password", "scrivi 1 pw", "scrivi 2 nuova", "scrivi 3 nuova", "tocca 4",
+                "indietro", "tocca Ricarica dati personali" }).ToArray());
 
-            Assert.Equal("Neri", MenuPage.mioAccount.Cognome);
+            Assert.Equal("nuova", MenuPage.mioAccount.Password);
         }
 
         [Fact]

@@ -24,13 +24,13 @@ namespace ZenbeRo.Tests
             Tesserato(2, ruolo: "1", cognome: "Bianchi", nome: "Anna");
             Tesserato(5, cognome: "Verdi", nome: "Luca");
 
-            string schermo = Usa(Admin("menu", "tocca Amministrazione", "scegli 13 3", "tocca 14", "scegli 13 1", "tocca 14", "scegli 10 3", "tocca 11"));
+            string schermo = Usa(Admin("menu", "tocca Amministrazione", "scegli 13 0", "tocca 14", "scegli 13 1", "tocca 14", "scegli 10 3", "tocca 11"));
 
             Assert.Contains("Membri Dello Staff\nMario Rossi\n[7] scelta: admin  { (0) superadmin  (1) admin  (2) receptionist  (3) istruttore }\n[8] <Salva>\n[9] <immagine trash.png>\nAnna Bianchi\n[10] scelta: superadmin", schermo);
             Assert.Contains("Sara Gialli\n[13] scelta: receptionist", schermo);
             Assert.DoesNotContain("Luca Verdi", schermo);
             Assert.Equal(2, schermo.Split("*** Errore: Privilegi insufficienti").Length - 1);
-            Assert.Equal("4", Ruolo(3));
+            Assert.Equal("2", Ruolo(3));
             Assert.Equal("1", Ruolo(2));
         }
 

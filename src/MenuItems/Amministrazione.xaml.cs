@@ -125,7 +125,7 @@ namespace ZenbeRo.MenuItems
             else
             {
                 int indexCombo = 1 + index * 4;
-                if ((int)MenuPage.mioAccount.Ruolo >= ((Picker)elementi[indexCombo]).SelectedIndex + 1)
+                if ((int)MenuPage.mioAccount.Ruolo > ((Picker)elementi[indexCombo]).SelectedIndex + 1)
                 {
                     await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Privilegi insufficienti", "Errore");
                 }

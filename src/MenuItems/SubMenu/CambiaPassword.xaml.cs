@@ -59,6 +59,10 @@ namespace ZenbeRo.MenuItems.SubMenu
                         comm.Parameters.AddWithValue("@numero", t.NumeroTessera);
                         comm.Parameters.AddWithValue("@nuovaPassword", nuova.Text);
                         comm.ExecuteNonQuery();
+                        if (!String.IsNullOrEmpty(Settings.PasswordSalvata))
+                        {
+                            Settings.PasswordSalvata = nuova.Text;
+                        }
                         await UserDialogs.Instance.AlertAsync("Password modificata");
                     }
                 }
