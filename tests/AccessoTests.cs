@@ -11,6 +11,8 @@ namespace ZenbeRo.Tests
         static readonly string[] Voci = { "Notifiche", "Nuovi tesserati", "Schede", "Prenota Allenamento", "Prenotazioni", "Elenco Tesserati",
             "Registrazione", "Amministrazione", "Scheda Personale", "Avvisi", "Norme Igienico Sanitarie", "Profilo", "Promozioni", "Calendario",
             "Corsi", "Servizi", "Contatti" };
+        // From the start page, Profilo's "Cambia password" from pw to nuova.
+        static readonly string[] CambiaPw = { "menu", "tocca Profilo", "tocca Cambia password", "scrivi 1 pw", "scrivi 2 nuova", "scrivi 3 nuova", "tocca 4" };
 
         [Fact]
         public void RicordamiAccedeAllAvvioSeguenteFinoAlLogout()
@@ -123,14 +125,13 @@ namespace ZenbeRo.Tests
         public void CambiaPasswordValeAlProssimoAccesso()
         {
             Tesserato(5);
-            string[] cambia = { "menu", "tocca Profilo", "tocca Cambia password", "scrivi 1 pw", "scrivi 2 nuova", "scrivi 3 nuova", "tocca 4" };
 
-            Assert.Contains("*** Password modificata", Usa(Accedi(5).Concat(cambia).ToArray()));
+            Assert.Contains("*** Password modificata", Usa(Accedi(5).Concat(CambiaPw).ToArray()));
             Assert.Equal("", Settings.PasswordSalvata);
             Assert.Contains("==== Prenota un allenamento", Usa(Accedi(5, "nuova")));
 
             Tesserato(6);
-            Usa(new[] { "scrivi 1 6", "scrivi 2 pw", "tocca 3", "tocca Login" }.Concat(cambia).ToArray());
+            Usa(new[] { "scrivi 1 6", "scrivi 2 pw", "tocca 3", "tocca Login" }.Concat(CambiaPw).ToArray());
             LoginPage.tesserato = null; // the next start is a new process, signed in as nobody yet
 
             Assert.StartsWith("\n==== Prenota un allenamento", Usa());
@@ -160,8 +161,7 @@ namespace ZenbeRo.Tests
         {
             Tesserato(5);
 
-            Usa(Accedi(5).Concat(new[] { "menu", "tocca Profilo", "tocca Cambia password", "scrivi 1 pw", "scrivi 2 nuova", "scrivi 3 nuova", "tocca 4",
-                "indietro", "tocca Ricarica dati personali" }).ToArray());
+            Usa(Accedi(5).Concat(CambiaPw).Concat(new[] { "indietro", "tocca Ricarica dati personali" }).ToArray());
 
             Assert.Equal("nuova", MenuPage.mioAccount.Password);
         }
