@@ -18,12 +18,14 @@ namespace ZenbeRo
 
             if (!String.IsNullOrEmpty(Settings.EmailSalvata) && !String.IsNullOrEmpty(Settings.PasswordSalvata))
             {
-                LoginPage.Login(Settings.EmailSalvata, Settings.PasswordSalvata);
-                MainPage = new MenuPage(LoginPage.tesserato);
+                LoginPage.Login(Settings.EmailSalvata, Settings.PasswordSalvata, true);
+                if (LoginPage.State == "Accesso completato")
+                {
+                    MainPage = new MenuPage(LoginPage.tesserato);
+                    return;
+                }
             }
-            else{
-                MainPage = new NavigationPage(new LoginPage());
-            }
+            MainPage = new NavigationPage(new LoginPage());
           
             
         }

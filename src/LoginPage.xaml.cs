@@ -31,7 +31,6 @@ namespace ZenbeRo
 			if (Ricordami.IsToggled)
 			{
 				Settings.EmailSalvata = username.Text.Trim();
-				Settings.PasswordSalvata = password.Text.Trim();
 			}
 			else
 			{
@@ -41,7 +40,16 @@ namespace ZenbeRo
 			Login(username.Text.Trim(), password.Text.Trim());
 			if (State == "Accesso completato")
 			{
+				// Ricordami keeps the password's key, never the password (see Password)
+				if (Ricordami.IsToggled)
+					Settings.PasswordSalvata = Password.Chiave(password.Text.Trim(), tesserato.Password);
 				Application.Current.MainPage = new MenuPage(tesserato);
+				return;
+			}
+			if (State != "")
+			{
+				// a database error, not a wrong password: what Ricordami saved stays
+				await UserDialogs.Instance.AlertAsync(State, "Errore", "OK");
 				return;
 			}
             Ricordami.IsToggled = false;
@@ -76,8 +84,10 @@ namespace ZenbeRo
 			await Navigation.PushAsync(new RecuperoPassword());
 		}
 
-		public static void Login(string username, string password)
+		// password is the one typed, or with chiave the key that Ricordami kept
+		public static void Login(string username, string password, bool chiave = false)
 		{
+			State = "";
 			MySqlConnection conn = new MySqlConnection(App.GetDatabaseParams());
 			try
 			{
@@ -85,14 +95,15 @@ namespace ZenbeRo
 				{
 					conn.Open();
 					// NumeroTessera, Cognome, Nome, Email, Password, DataNascita, CodiceFiscale, Telefono
-					string query = "SELECT * FROM Tesserati WHERE NumeroTessera=@username AND Password=@password";
+					string query = "SELECT * FROM Tesserati WHERE NumeroTessera=@username";
 					MySqlCommand command = new MySqlCommand(query, conn);
 					command.Parameters.AddWithValue("@username", username);
-					command.Parameters.AddWithValue("@password", password);
 					using (MySqlDataReader rdr = command.ExecuteReader())
 					{
 						while (rdr.Read())
 						{
+							if (!Password.Corrisponde(password, (string)rdr["Password"], chiave))
+								break;
 							Tesserato tesserato = new Tesserato();
 							tesserato.NumeroTessera = (int)rdr["NumeroTessera"];
 							tesserato.Cognome = (string)rdr["Cognome"];

@@ -133,11 +133,14 @@ namespace ZenbeRo
             base.OnAppearing();
             Notifiche notification = new Notifiche();
 
-            // A separate Notifiche page is built only to count pending requests. Once the label is
-            // marked it is not reset while this page lives.
+            // A separate Notifiche page is built only to count pending requests.
             if (notification.GetRichieste() > 0)
             {
                 notifiche.Text = "Notifiche (Nuove)";
+            }
+            else
+            {
+                notifiche.Text = "Notifiche";
             }
         }
 

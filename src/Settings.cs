@@ -36,6 +36,7 @@ namespace ZenbeRo
             }
         }
 
+        // Ricordami's key of the password (Password.Chiave), never the password itself
         public static string PasswordSalvata
         {
             get

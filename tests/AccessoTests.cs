@@ -20,12 +20,17 @@ namespace ZenbeRo.Tests
             Tesserato(1, ruolo: "2", password: "segreta");
 
             Usa("scrivi 1 1", "scrivi 2 segreta", "tocca 3", "tocca Login");
+            string salvata = Settings.PasswordSalvata;
             string avvio = Usa("menu", "tocca Logout");
             string dopoLogout = Usa();
 
+            Assert.NotEqual("segreta", salvata);
             Assert.StartsWith("\n==== Notifiche", avvio);
             Assert.Contains("> tocca Logout\n\n==== Palestra Demo", avvio);
             Assert.StartsWith("\n==== Palestra Demo", dopoLogout);
+            // what the database keeps, or a key no longer valid, signs no one in
+            Settings.PasswordSalvata = (string)Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=1");
+            Assert.StartsWith("\n==== Palestra Demo", Usa());
         }
 
         [Fact]
@@ -44,7 +49,9 @@ namespace ZenbeRo.Tests
             Tesserato(8, password: "ricordata");
             string[] apri = { "tocca Recupera password" };
 
-            Assert.Contains("*** Recupera password: La tua password è: ricordata", Usa(apri.Concat(new[] { "scrivi 1 8", "scrivi 2 rssmra90c15h501x", "tocca 3" }).ToArray()));
+            string nuova = Usa(apri.Concat(new[] { "scrivi 1 8", "scrivi 2 rssmra90c15h501x", "tocca 3" }).ToArray()).Split("*** Recupera password: La tua nuova password è: ")[1].Substring(0, 8);
+            Assert.Contains("==== Prenota un allenamento", Usa(Accedi(8, nuova)));
+            Assert.Contains("I dati non sono corretti", Usa(Accedi(8, "ricordata")));
             Assert.Contains("*** Errore: I dati non sono corretti\n", Usa(apri.Concat(new[] { "scrivi 1 8", "scrivi 2 XXXXXX90C15H501X", "tocca 3" }).ToArray()));
             Assert.Contains("*** Errore: Inserire tutti i campi", Usa(apri.Concat(new[] { "scrivi 1 8", "tocca 3" }).ToArray()));
         }
@@ -111,14 +118,17 @@ namespace ZenbeRo.Tests
         [InlineData("pw", "a b", "a b", "*** Errore: La password non può contenere spazi")]
         [InlineData("pw", "nuova", "altra", "*** Errore: Le password non corrispondono")]
         [InlineData("sbagliata", "nuova", "nuova", "*** Errore: La vecchia password non corrisponde")]
+        [InlineData("pw", null, null, "*** Errore: Inserire tutti i campi")]
         public void CambiaPasswordRifiutaDatiSbagliati(string vecchia, string nuova, string conferma, string avviso)
         {
             Tesserato(5);
+            string salvata = (string)Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=5");
+            string[] campi = { "scrivi 1 " + vecchia, "scrivi 2 " + nuova, "scrivi 3 " + conferma };
 
-            string schermo = Usa(Accedi(5).Concat(new[] { "menu", "tocca Profilo", "tocca Cambia password", "scrivi 1 " + vecchia, "scrivi 2 " + nuova, "scrivi 3 " + conferma, "tocca 4" }).ToArray());
+            string schermo = Usa(Accedi(5).Concat(new[] { "menu", "tocca Profilo", "tocca Cambia password" }).Concat(campi.Where(c => !c.EndsWith(" "))).Append("tocca 4").ToArray());
 
             Assert.Contains(avviso, schermo);
-            Assert.Equal("pw", Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=5"));
+            Assert.Equal(salvata, Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=5"));
         }
 
         [Fact]
@@ -129,6 +139,7 @@ namespace ZenbeRo.Tests
             Assert.Contains("*** Password modificata", Usa(Accedi(5).Concat(CambiaPw).ToArray()));
             Assert.Equal("", Settings.PasswordSalvata);
             Assert.Contains("==== Prenota un allenamento", Usa(Accedi(5, "nuova")));
+            Assert.DoesNotContain("nuova", (string)Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=5"));
 
             Tesserato(6);
             Usa(new[] { "scrivi 1 6", "scrivi 2 pw", "tocca 3", "tocca Login" }.Concat(CambiaPw).ToArray());
@@ -163,7 +174,7 @@ namespace ZenbeRo.Tests
 
             Usa(Accedi(5).Concat(CambiaPw).Concat(new[] { "indietro", "tocca Ricarica dati personali" }).ToArray());
 
-            Assert.Equal("nuova", MenuPage.mioAccount.Password);
+            Assert.True(Password.Corrisponde("nuova", MenuPage.mioAccount.Password));
         }
 
         [Fact]

@@ -107,6 +107,14 @@ namespace ZenbeRo.Tests
             Assert.Contains("*** Conferma: Prenotazione eliminata", schermo);
             Assert.Equal(1L, Sql("SELECT COUNT(*) FROM PrenotazioniOggi"));
             Assert.Equal(0L, Sql("SELECT COUNT(*) FROM PrenotazioniDomani"));
+
+            // on a phone whose dates are month first
+            Sql("UPDATE PrenotazioniOggi SET Checked=0");
+            Environment.SetEnvironmentVariable("ZENBERO_LINGUA", "en-US");
+            try { schermo = Usa(Accedi(5).Concat(new[] { "tocca 4", "DISDICI" }).ToArray()); }
+            finally { Environment.SetEnvironmentVariable("ZENBERO_LINGUA", null); }
+            Assert.Contains("*** Conferma: Prenotazione eliminata", schermo);
+            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM PrenotazioniOggi"));
         }
 
         [Fact]

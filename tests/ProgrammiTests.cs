@@ -11,7 +11,7 @@ namespace ZenbeRo.Tests
     {
         const string Giorno = "Pettorali%Panca piana,Prona,Singola,6,4x6,,90£|$";
         const string Superset = "Gambe%Squat,Neutra,Doppia,3,5x5,2,£|$";
-        const string TuttiIGiorni = "Bicipiti%Curl,Supina,Singola,1,3x12,,60£|";
+        const string TuttiIGiorni = "Bicipiti%Curl,Supina,Singola,0,3x12,,60£|";
 
         public ProgrammiTests()
         {
@@ -133,7 +133,10 @@ namespace ZenbeRo.Tests
             Sql("DELETE FROM Esercizi");
             Tesserato(1, ruolo: "2");
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "Panca inclinata;Pettorali\nStacco;Schiena\n");
+            File.WriteAllText(file, "Affondi;Gambe\nPlank\n");
+            Assert.Contains("*** Errore: Riga senza ';': Plank", Usa(Accedi(1).Concat(new[] { "menu", "tocca Amministrazione", "tocca Esercizi", file }).ToArray()));
+            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM Esercizi"));
+            File.WriteAllText(file, "Panca inclinata;Pettorali\n\nStacco;Schiena\n");
 
             Usa(Accedi(1).Concat(new[] { "menu", "tocca Amministrazione", "tocca Esercizi", file }).ToArray());
             string schermo = Usa(Editor("scegli 6 0", "tocca + Aggiungi giorno", "tocca 8", "scegli 8 2", "tocca + Aggiungi Esercizio"));
@@ -153,7 +156,7 @@ namespace ZenbeRo.Tests
 
             Assert.Contains("==== Scheda Personale\n[1] <Richiedi rinnovo scheda>\nimmagine: logo_elite.png\nProgramma n°2\nData Inizio\n" + DateTime.Today.AddDays(-30).ToString("dd/MM/yyyy") +
                 "\nData Fine\n" + DateTime.Today.AddDays(3).ToString("dd/MM/yyyy") + "\nObiettivo\nMassa\nSedute\n1\nGiorno 1\nPettorali\nPanca piana Prona Singola \nimmagine: sbarra_6.png\n4x6 Rec. 90\"\n" +
-                "Tutti i giorni\nBicipiti\nCurl Supina Singola \nimmagine: sbarra_1.png\n3x12 Rec. 60\"\nIstruttore: Ugo Neri\n", schermo);
+                "Tutti i giorni\nBicipiti\nCurl Supina Singola \n3x12 Rec. 60\"\nIstruttore: Ugo Neri\n", schermo);
             Assert.Contains("*** Richiesta inviata", schermo);
             Assert.Contains("*** Error: Hai già richiesto il rinnovo di questa scheda", schermo);
             Assert.Equal(true, Sql("SELECT Rinnovare FROM Schede WHERE NumeroProgramma=2"));

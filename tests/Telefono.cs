@@ -51,7 +51,7 @@ namespace ZenbeRo.Tests
         {
             Sql("INSERT INTO Tesserati (NumeroTessera,Cognome,Nome,Password,DataNascita,CodiceFiscale,Ruolo,Istruttore,ScadenzaAbbonamento) " +
                 "VALUES (@t,@c,@n,@p,'1990-03-15','RSSMRA90C15H501X',@r,@i,@s)",
-                ("@t", tessera), ("@c", cognome), ("@n", nome), ("@p", password), ("@r", ruolo), ("@i", istruttore?.ToString()), ("@s", scadenza ?? DateTime.Today.AddYears(1)));
+                ("@t", tessera), ("@c", cognome), ("@n", nome), ("@p", Password.Cifra(password)), ("@r", ruolo), ("@i", istruttore?.ToString()), ("@s", scadenza ?? DateTime.Today.AddYears(1)));
         }
 
         protected static object Sql(string sql, params (string nome, object valore)[] parametri)

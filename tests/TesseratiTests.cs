@@ -21,9 +21,9 @@ namespace ZenbeRo.Tests
             string schermo = Usa(Admin("menu", "tocca Registrazione", "scrivi 1 Neri", "scrivi 2 Anna", "scrivi 3 77", "scrivi 4 nrenna90a41h501x",
                 "scrivi 5 01/02/1990", "tocca 9", "tocca REGISTRA"));
 
-            string password = (string)Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=77");
-            Assert.Equal(8, password.Length);
-            Assert.Contains("[10] : " + password + " (sola lettura)", schermo);
+            string password = schermo.Split("[10] : ")[^2].Substring(0, 8);
+            Assert.NotEqual(password, Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=77"));
+            Assert.Contains("==== Prenota un allenamento", Usa(Accedi(77, password)));
             Assert.Equal("Neri Anna NRENNA90A41H501X 5", Sql("SELECT CONCAT_WS(' ',Cognome,Nome,CodiceFiscale,Ruolo) FROM Tesserati WHERE NumeroTessera=77"));
             Assert.Equal(new DateTime(1990, 2, 1), Sql("SELECT DataNascita FROM Tesserati WHERE NumeroTessera=77"));
             Assert.Equal(DateTime.Today, Sql("SELECT ScadenzaAbbonamento FROM Tesserati WHERE NumeroTessera=77"));
@@ -34,6 +34,7 @@ namespace ZenbeRo.Tests
         [Theory]
         [InlineData("scrivi 3 78", "I campi Nome, Cognome, Tessera, Codice Fiscale, Data di nascita e Password sono obbligatori")]
         [InlineData("scrivi 3 7a", "Il numero di tessera deve essere composto da soli numeri")]
+        [InlineData("scrivi 3 99999999999", "Il numero di tessera deve essere composto da soli numeri")]
         [InlineData("scrivi 3 1", "Numero di tessera già registrato")]
         public void LaRegistrazioneRifiutaDatiMancantiOSbagliati(string tessera, string avviso)
         {
@@ -51,11 +52,12 @@ namespace ZenbeRo.Tests
         {
             Tesserato(5, cognome: "Verdi", nome: "Luca", istruttore: 1);
             Tesserato(3, ruolo: "3", cognome: "Gialli", nome: "Sara");
+            Tesserato(8, cognome: "Bruni", istruttore: 99); // an instructor no longer on the staff
 
             string tutti = Usa(Admin("menu", "tocca Elenco Tesserati", "cerca 1 "));
             string perNome = Usa(Admin("menu", "tocca Elenco Tesserati", "cerca 1 Luc"));
 
-            Assert.Contains("[2] riga: 1 | Rossi Mario | 15/03/1990\n[3] riga: 5 | Verdi Luca | 15/03/1990 | Rossi Mario\n[4] <immagine", tutti);
+            Assert.Contains("[2] riga: 1 | Rossi Mario | 15/03/1990\n[3] riga: 5 | Verdi Luca | 15/03/1990 | Rossi Mario\n[4] riga: 8 | Bruni Mario | 15/03/1990\n[5] <immagine", tutti);
             Assert.Contains("[2] riga: 5 | Verdi Luca | 15/03/1990 | Rossi Mario\n[3] <immagine", perNome);
         }
 
@@ -87,6 +89,15 @@ namespace ZenbeRo.Tests
         public void EliminaChiedeDueVolteEToglieTesseratoESchede()
         {
             Tesserato(5, cognome: "Verdi");
+            Sql("CREATE TRIGGER NonEliminare BEFORE DELETE ON Tesserati FOR EACH ROW SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT='bloccato'");
+            try
+            {
+                string fallita = Usa(Admin("menu", "tocca Elenco Tesserati", "cerca 1 Verdi", "tocca 2", "tocca Elimina", "Ok", "Ok"));
+                Assert.Contains("*** Errore: Error 1644. bloccato", fallita);
+                Assert.DoesNotContain("Eliminazione completata", fallita);
+                Assert.EndsWith("[2] riga scelta: 5 | Verdi Mario | 15/03/1990\n[3] <immagine immagine_profilo_predefinita.png>\n[4] <Modifica Tesserato>\n[5] <Prenota>\n[6] <Elimina>\n----\n", fallita);
+            }
+            finally { Sql("DROP TRIGGER NonEliminare"); }
             Sql("INSERT INTO Schede (NumeroTessera,NumeroProgramma,DataInizio,DataFine,Obiettivo,NumeroSedute) VALUES (5,1,'2026-01-01','2026-02-01','Massa',3)");
 
             string schermo = Usa(Admin("menu", "tocca Elenco Tesserati", "tocca Elimina", "cerca 1 ", "tocca 2", "tocca Elimina",
@@ -115,13 +126,17 @@ namespace ZenbeRo.Tests
             Sql("UPDATE Tesserati SET RichiestaCambioIstruttore=1, ImmagineProfilo=X'01' WHERE NumeroTessera=5");
 
             string schermo = Usa(Admin("menu", "tocca Elenco Tesserati", "cerca 1 Verdi", "tocca 2", "tocca Modifica Tesserato",
-                "tocca Visualizza password", "Ok", "scrivi 2 Bianchi", "scrivi 4 55", "scrivi 7 31/12/2030", "scrivi 9 3331234567", "scegli 10 1", "tocca Modifica"));
+                "tocca Visualizza password", "Ok", "scrivi 2 Bianchi", "scrivi 4 55", "scrivi 7 31/12/2030", "scrivi 9 3331234567", "scegli 10 1", "tocca Modifica",
+                "scrivi 2 Neri", "tocca Modifica"));
 
             Assert.Contains("[2] Cognome*: Verdi\n[3] Nome*: Luca\n[4] Tessera*: 5\n[5] Codice Fiscale*: RSSMRA90C15H501X\n[6] Data di nascita*: 15/03/1990", schermo);
             Assert.Contains("[10] scelta: Rossi Mario  { (0) Rossi Mario  (1)  }", schermo);
-            Assert.Contains("[12] : pw\n", schermo);
+            Assert.DoesNotContain("[12] : pw\n", schermo);
             Assert.Contains("*** Modificato", schermo);
-            Assert.Equal("Bianchi 3331234567 0", Sql("SELECT CONCAT_WS(' ',Cognome,Telefono,RichiestaCambioIstruttore) FROM Tesserati WHERE NumeroTessera=55"));
+            Assert.Contains("==== Prenota un allenamento", Usa(Accedi(55)));
+            Usa(Admin("menu", "tocca Elenco Tesserati", "cerca 1 Neri", "tocca 2", "tocca Modifica Tesserato", "tocca Visualizza password", "Ok", "scrivi 12 nuova", "tocca Modifica"));
+            Assert.Contains("==== Prenota un allenamento", Usa(Accedi(55, "nuova")));
+            Assert.Equal("Neri 3331234567 0", Sql("SELECT CONCAT_WS(' ',Cognome,Telefono,RichiestaCambioIstruttore) FROM Tesserati WHERE NumeroTessera=55"));
             Assert.Equal(new DateTime(2030, 12, 31), Sql("SELECT ScadenzaAbbonamento FROM Tesserati WHERE NumeroTessera=55"));
             Assert.Equal(DBNull.Value, Sql("SELECT Istruttore FROM Tesserati WHERE NumeroTessera=55"));
         }

@@ -87,7 +87,7 @@ namespace ZenbeRo.MenuItems
                             {
                                 tesserato.Istruttore = (string)reader[9];
                                 Tesserato trovato = istruttori.Find(istruttore => istruttore.NumeroTessera == int.Parse(tesserato.Istruttore));
-                                tesserato.NomeCompletoIstruttore = trovato.NomeCompletoIstruttore;
+                                tesserato.NomeCompletoIstruttore = trovato?.NomeCompletoIstruttore;
                             }
                             else
                             {
@@ -197,6 +197,8 @@ namespace ZenbeRo.MenuItems
                     comando = new MySqlCommand("DELETE FROM Schede WHERE NumeroTessera=@numero", con);
                     comando.Parameters.AddWithValue("@numero", t.NumeroTessera);
                     comando.ExecuteNonQuery();
+                    await UserDialogs.Instance.AlertAsync("Eliminazione completata");
+                    lista.Remove(t);
                 }
             }
             catch (MySqlException ex)
@@ -206,8 +208,6 @@ namespace ZenbeRo.MenuItems
             finally
             {
                 con.Close();
-                await UserDialogs.Instance.AlertAsync("Eliminazione completata");
-                lista.Remove(t);
                 elimina.IsEnabled = true;
             }
         }

@@ -116,7 +116,8 @@ namespace ZenbeRo.MenuItems
                     cmd.Parameters.AddWithValue("@dataNascita", DateTime.Parse(dataNascita.Text));
                     cmd.Parameters.AddWithValue("@codiceFiscale", codiceFiscale.Text.ToUpper());
                     cmd.Parameters.AddWithValue("@telefono", telefono.Text);
-                    cmd.Parameters.AddWithValue("@password", password.Text);
+                    // an untouched field holds the stored value (see Password), which is kept as it is
+                    cmd.Parameters.AddWithValue("@password", password.Text == t.Password ? t.Password : Password.Cifra(password.Text));
                     cmd.Parameters.AddWithValue("@scadenzaAbbonamento", ScadenzaAbbonamento);
                     var istruttore = listaIstruttori.SelectedItem as Views.Tesserato;
                     if (istruttore.NumeroTessera == 0)
@@ -128,6 +129,7 @@ namespace ZenbeRo.MenuItems
                         cmd.Parameters.AddWithValue("@istruttore", istruttore.NumeroTessera);
                     }
                     cmd.ExecuteNonQuery();
+                    t.NumeroTessera = int.Parse(tessera.Text);
 
                     await UserDialogs.Instance.AlertAsync("Modificato","");
                     ControllaCambioIstruttore(int.Parse(tessera.Text), istruttore.NumeroTessera + "");
@@ -143,9 +145,12 @@ namespace ZenbeRo.MenuItems
                 await UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
                 return;
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
-                await UserDialogs.Instance.AlertAsync("Il numero di tessera deve essere composto da soli numeri", "Errore");
+                if (int.TryParse(tessera.Text, out _))
+                    await UserDialogs.Instance.AlertAsync("Data di nascita o scadenza abbonamento non valida", "Errore");
+                else
+                    await UserDialogs.Instance.AlertAsync("Il numero di tessera deve essere composto da soli numeri", "Errore");
                 return;
             }
             finally
@@ -156,7 +161,7 @@ namespace ZenbeRo.MenuItems
 
         async private void ControllaCambioIstruttore(int v ,string istruttore)
         {
-            if (t.Istruttore!=istruttore)
+            if (t.Istruttore!=istruttore && (!string.IsNullOrEmpty(t.Istruttore) || istruttore != "0"))
             {
                 MySqlConnection con = new MySqlConnection(App.GetDatabaseParams());
                 try

@@ -42,7 +42,7 @@ namespace ZenbeRo.MenuItems
 
         /// <summary>
         /// Clears the shared list, then runs two separate queries, each gated by the current
-        /// account's role. A MySqlException in either query is swallowed, and the list keeps
+        /// account's role. A MySqlException in either query is shown, and the list keeps
         /// whatever rows were added before the failure.
         /// </summary>
         public static void AggiornaNotifiche()
@@ -86,7 +86,7 @@ namespace ZenbeRo.MenuItems
                 }
                 catch (MySqlException ex)
                 {
-
+                    UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
                 }
                 finally
                 {
@@ -123,7 +123,7 @@ namespace ZenbeRo.MenuItems
                 }
                 catch (MySqlException ex)
                 {
-
+                    UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
                 }
                 finally
                 {

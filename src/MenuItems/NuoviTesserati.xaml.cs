@@ -83,12 +83,14 @@ namespace ZenbeRo.MenuItems
                 if (con.State == System.Data.ConnectionState.Closed)
                 {
                     con.Open();
-                    // The update does not check Istruttore IS NULL, so a member taken on by
-                    // someone else after the search is overwritten.
-                    MySqlCommand cmd = new MySqlCommand("UPDATE Tesserati SET Istruttore=@istruttore WHERE NumeroTessera=@numero", con);
+                    // Only while nobody has taken the member on since the search.
+                    MySqlCommand cmd = new MySqlCommand("UPDATE Tesserati SET Istruttore=@istruttore WHERE NumeroTessera=@numero AND Istruttore IS NULL", con);
                     cmd.Parameters.AddWithValue("@istruttore", MenuPage.mioAccount.NumeroTessera);
                     cmd.Parameters.AddWithValue("@numero", t.NumeroTessera);
-                    cmd.ExecuteNonQuery();
+                    if (cmd.ExecuteNonQuery() == 0)
+                        await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Tesserato già preso in carico da un altro istruttore", "Errore", null);
+                    //Rimuove dalla lista il tesserato cliccato
+                    lista.Remove(t);
                 }
             }
             catch (MySqlException ex)
@@ -97,11 +99,7 @@ namespace ZenbeRo.MenuItems
             }
             finally
             {
-                //Rimuove dalla lista il tesserato cliccato
                 con.Close();
-                // Being in finally, the member leaves the list even when the update failed and the
-                // error alert was shown.
-                lista.Remove(t);
             }
         }
         private async void listView_ItemTapped(object sender, ItemTappedEventArgs e)

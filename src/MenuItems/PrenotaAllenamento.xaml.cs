@@ -293,7 +293,7 @@ namespace ZenbeRo.MenuItems
 
             if (conferma)
             {
-                string table = DateTime.Parse(data) == DateTime.Today ? "PrenotazioniOggi" : "PrenotazioniDomani";
+                string table = DateTime.ParseExact(data, "dd/MM", null) == DateTime.Today ? "PrenotazioniOggi" : "PrenotazioniDomani";
 
                 try
                 {

@@ -213,6 +213,10 @@ namespace ZenbeRo.MenuItems
                                 tesserato.RichiestaCambioIstruttore = (bool)reader[11];
                                 tesserato.ScadenzaAbbonamento = (DateTime)reader[12];
                                 MenuPage.mioAccount = tesserato;
+                                account = tesserato;
+                                NomeProfilo.Text = account.Nome + " " + account.Cognome;
+                                if (account.ImmagineProfilo != null)
+                                    ImmagineProfilo.Source = ImageSource.FromStream(() => { return new MemoryStream(account.ImmagineProfilo); });
                             }
                         }
                     }

@@ -61,7 +61,7 @@ namespace ZenbeRo.MenuItems
 					query.Parameters.AddWithValue("@dataNascita", DateTime.Parse(dataNascita.Text));
 					query.Parameters.AddWithValue("@codiceFiscale", codiceFiscale.Text.ToUpper());
 					query.Parameters.AddWithValue("@telefono", telefono.Text);
-					query.Parameters.AddWithValue("@password", password.Text);
+					query.Parameters.AddWithValue("@password", Password.Cifra(password.Text));
 					query.Parameters.AddWithValue("@immagineProfilo", array);
 					query.Parameters.AddWithValue("@scadenzaAbbonamento", scadenza);
 					query.ExecuteNonQuery();
@@ -69,9 +69,12 @@ namespace ZenbeRo.MenuItems
 					SvuotaCampi();
 				}
 			}
-			catch (FormatException)
+			catch (Exception ex) when (ex is FormatException || ex is OverflowException)
 			{
-				await UserDialogs.Instance.AlertAsync("Il numero di tessera deve essere composto da soli numeri", "Errore");
+				if (Int32.TryParse(tessera.Text, out _))
+					await UserDialogs.Instance.AlertAsync("Data di nascita o scadenza abbonamento non valida", "Errore");
+				else
+					await UserDialogs.Instance.AlertAsync("Il numero di tessera deve essere composto da soli numeri", "Errore");
 			}
 			catch (MySqlException ex)
 			{

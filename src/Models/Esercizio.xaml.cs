@@ -69,10 +69,9 @@ namespace ZenbeRo.Models
             EserciziCB.Text = arr[0];
             TipoImpugnatura.SelectedItem = arr[1];
             SingolaODoppia.SelectedItem = arr[2];
-            // Index 3 holds the drawing's SelectedIndex. Only values above 0 are applied, so 0 and
-            // -1 both leave the selection unset.
+            // Index 3 holds the drawing's SelectedIndex; -1, nothing chosen, leaves the selection unset.
             int imaginepresa = int.Parse(arr[3]);
-            if(imaginepresa>0)
+            if(imaginepresa>=0)
             {
                 DisegnoImpugnatura.SelectedIndex = imaginepresa;
             }

@@ -19,7 +19,7 @@ namespace ZenbeRo.Host
         public static void Prepara()
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture =
-                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("it-IT");
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(Environment.GetEnvironmentVariable("ZENBERO_LINGUA") ?? "it-IT");
             var piattaforma = new Piattaforma();
             Device.PlatformServices = piattaforma;
             Device.SetIdiom(TargetIdiom.Phone);

@@ -20,6 +20,11 @@ namespace ZenbeRo.MenuItems.SubMenu
 
         private async void Button_Clicked(object sender, EventArgs e)
         {
+            if (String.IsNullOrEmpty(vecchia.Text) || String.IsNullOrEmpty(nuova.Text) || String.IsNullOrEmpty(conferma.Text))
+            {
+                await UserDialogs.Instance.AlertAsync("Inserire tutti i campi", "Errore");
+            }
+            else
             if(nuova.Text.Contains(" ") || conferma.Text.Contains(" "))
             {                
                 await UserDialogs.Instance.AlertAsync("La password non può contenere spazi", "Errore");
@@ -48,7 +53,7 @@ namespace ZenbeRo.MenuItems.SubMenu
                         {
                             while (reader.Read())
                             {
-                                if (vecchia.Text != (String)reader[0])
+                                if (!Password.Corrisponde(vecchia.Text, (String)reader[0]))
                                 {
                                     throw new PasswordException();
                                 }
@@ -57,11 +62,12 @@ namespace ZenbeRo.MenuItems.SubMenu
                         }
                         comm = new MySqlCommand("UPDATE Tesserati SET Password=@nuovaPassword WHERE NumeroTessera=@numero", con);
                         comm.Parameters.AddWithValue("@numero", t.NumeroTessera);
-                        comm.Parameters.AddWithValue("@nuovaPassword", nuova.Text);
+                        string salvata = Password.Cifra(nuova.Text);
+                        comm.Parameters.AddWithValue("@nuovaPassword", salvata);
                         comm.ExecuteNonQuery();
                         if (!String.IsNullOrEmpty(Settings.PasswordSalvata))
                         {
-                            Settings.PasswordSalvata = nuova.Text;
+                            Settings.PasswordSalvata = Password.Chiave(nuova.Text, salvata);
                         }
                         await UserDialogs.Instance.AlertAsync("Password modificata");
                     }

@@ -327,8 +327,8 @@ namespace ZenbeRo.MenuItems.SubMenu
         private void Obiettivo_SelectedIndexChanged(object sender, EventArgs e)
         {
             string selection =(string) ((Picker)sender).SelectedItem;
-            // Only these two goals change the rest time, so picking another goal keeps the last
-            // value set rather than returning to 60.
+            // Only these two goals change the rest time; any other goal returns to 60.
+            RecuperoPredefinito = "60";
             if (selection == "Massa")
                 RecuperoPredefinito = "90";
             if (selection == "Alta Intensità")

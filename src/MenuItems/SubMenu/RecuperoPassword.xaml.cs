@@ -35,8 +35,16 @@ namespace ZenbeRo.MenuItems.SubMenu
                     {
                         while (reader.Read())
                         {
-                            password = (string)reader[0];
+                            password = System.Guid.NewGuid().ToString("N").Replace("1", "").Replace("o", "").Replace("0", "").Substring(0, 8);
                         }
+                    }
+                    // The stored password can't be read back (see Password): a new one takes its place.
+                    if (password != null)
+                    {
+                        cmd = new MySqlCommand("UPDATE Tesserati SET Password=@password WHERE NumeroTessera=@numero", con);
+                        cmd.Parameters.AddWithValue("@password", Password.Cifra(password));
+                        cmd.Parameters.AddWithValue("@numero", tessera.Text.Trim());
+                        cmd.ExecuteNonQuery();
                     }
                 }
             }
@@ -55,7 +63,7 @@ namespace ZenbeRo.MenuItems.SubMenu
             }
             else
             {
-                await UserDialogs.Instance.AlertAsync("La tua password è: " + password, "Recupera password");
+                await UserDialogs.Instance.AlertAsync("La tua nuova password è: " + password, "Recupera password");
             }
         }
     }
