@@ -46,7 +46,8 @@ namespace ZenbeRo.MenuItems
 
                     // The factory reads the field when the editor asks for data and builds a new
                     // stream over the bytes on every call.
-                    ImmagineNorme.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(array));
+                    if (array != null)
+                        ImmagineNorme.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(array));
                 }
             }
             catch (MySqlException ex)

@@ -34,16 +34,17 @@ namespace ZenbeRo.MenuItems
                         while (dr.Read())
                         {
                             // If several rows share the name, the last one read wins; with no rows
-                            // the array stays null.
+                            // the array stays null and no image is shown.
                             array = (byte[])dr[0];
                         }
                     }
                     // The factory is called each time the image is loaded, so each read gets a new
                     // stream over the same bytes.
-                    ImmagineCalendario.Source = ImageSource.FromStream(() =>
-                    {
-                        return new MemoryStream(array);
-                    });
+                    if (array != null)
+                        ImmagineCalendario.Source = ImageSource.FromStream(() =>
+                        {
+                            return new MemoryStream(array);
+                        });
                 }
             }
             catch (MySqlException ex)

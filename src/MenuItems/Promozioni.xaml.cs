@@ -41,8 +41,9 @@ namespace ZenbeRo.MenuItems
 							array = (byte[])reader[0];
 						}
 					}
-					// If no row matches, array stays null and the stream factory receives null.
-					ImmaginePromozione.Source = ImageSource.FromStream(() => { return new MemoryStream(array); });
+					// If no row matches, array stays null and no image is shown.
+					if (array != null)
+						ImmaginePromozione.Source = ImageSource.FromStream(() => { return new MemoryStream(array); });
 				}
 			}
 			catch (MySql.Data.MySqlClient.MySqlException ex)
