@@ -290,7 +290,7 @@ namespace ZenbeRo.MenuItems
             var fileData = await CrossFilePicker.Current.PickFile(new string[] { ".csv" });
             if (fileData != null)
             {
-                new Models.ParserExcelEsercizi().Metodo(fileData);
+                new Models.ParserExcelEsercizi().Carica(fileData);
             }
         }
 

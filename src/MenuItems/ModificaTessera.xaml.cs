@@ -159,7 +159,7 @@ namespace ZenbeRo.MenuItems
             }
         }
 
-        async private void ControllaCambioIstruttore(int v ,string istruttore)
+        async private void ControllaCambioIstruttore(int numeroTessera, string istruttore)
         {
             if (t.Istruttore!=istruttore && (!string.IsNullOrEmpty(t.Istruttore) || istruttore != "0"))
             {
@@ -170,7 +170,7 @@ namespace ZenbeRo.MenuItems
                     {
                         con.Open();
                         MySqlCommand cmd = new MySqlCommand("UPDATE Tesserati SET RichiestaCambioIstruttore=0 WHERE NumeroTessera=@numero",con);
-                        cmd.Parameters.AddWithValue("@numero",v);
+                        cmd.Parameters.AddWithValue("@numero", numeroTessera);
                         cmd.ExecuteNonQuery();
                     }
                 }

@@ -13,7 +13,7 @@ namespace ZenbeRo.MenuItems
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NormeIgienicoSanitarie : ContentPage
     {
-        byte[] array;
+        byte[] immagine;
         public NormeIgienicoSanitarie()
         {
             InitializeComponent();
@@ -40,14 +40,14 @@ namespace ZenbeRo.MenuItems
                         // one shown.
                         while (reader.Read())
                         {
-                            array = (byte[])reader[0];
+                            immagine = (byte[])reader[0];
                         }
                     }
 
                     // The factory reads the field when the editor asks for data and builds a new
                     // stream over the bytes on every call.
-                    if (array != null)
-                        ImmagineNorme.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(array));
+                    if (immagine != null)
+                        ImmagineNorme.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(immagine));
                 }
             }
             catch (MySqlException ex)

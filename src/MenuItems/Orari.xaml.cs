@@ -9,7 +9,7 @@ namespace ZenbeRo.MenuItems
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Orari : ContentPage
     {
-        private byte[] array;
+        private byte[] immagine;
         public Orari()
         {
             InitializeComponent();
@@ -34,16 +34,16 @@ namespace ZenbeRo.MenuItems
                         while (dr.Read())
                         {
                             // If several rows share the name, the last one read wins; with no rows
-                            // the array stays null and no image is shown.
-                            array = (byte[])dr[0];
+                            // the image stays null and no image is shown.
+                            immagine = (byte[])dr[0];
                         }
                     }
                     // The factory is called each time the image is loaded, so each read gets a new
                     // stream over the same bytes.
-                    if (array != null)
+                    if (immagine != null)
                         ImmagineCalendario.Source = ImageSource.FromStream(() =>
                         {
-                            return new MemoryStream(array);
+                            return new MemoryStream(immagine);
                         });
                 }
             }

@@ -93,9 +93,9 @@ namespace ZenbeRo.MenuItems
                     }
                 }
             }
-            catch (MySqlException æ)
+            catch (MySqlException ex)
             {
-                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + æ.Number + ". " + æ.Message, "Errore");
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
             }
         }
 
@@ -159,18 +159,18 @@ namespace ZenbeRo.MenuItems
                         }
                     }
                 }
-                catch (MySqlException æ)
+                catch (MySqlException ex)
                 {
-                    await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + æ.Number + ". " + æ.Message, "Errore");
+                    await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
                 }
             }
         }
 
-        bool orarioCompatibile(DateTime dataSelezionata, string v)
+        bool orarioCompatibile(DateTime dataSelezionata, string ora)
         {
             if ( dataSelezionata.Day == DateTime.Now.Day)
             {
-                if (int.Parse(v) < DateTime.Now.Hour)
+                if (int.Parse(ora) < DateTime.Now.Hour)
                     return false;
             }
             return true;
@@ -224,14 +224,14 @@ namespace ZenbeRo.MenuItems
                     }
                 }
             }
-            catch (MySqlException æ)
+            catch (MySqlException ex)
             {
-                if (æ.Number == 1062)
+                if (ex.Number == 1062)
                 {
                     await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Impossibile prenotarsi due volte per lo stesso giorno", "Errore");
                     return;
                 }
-                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + æ.Number + ". " + æ.Message, "Errore");
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
             }
         }
 
@@ -275,9 +275,9 @@ namespace ZenbeRo.MenuItems
                     }
                 }
             }
-            catch (MySqlException æ)
+            catch (MySqlException ex)
             {
-                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + æ.Number + ". " + æ.Message, "Errore");
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
             }
             return false;
         }
@@ -328,9 +328,9 @@ namespace ZenbeRo.MenuItems
                         }
                     }
                 }
-                catch (MySqlException æ)
+                catch (MySqlException ex)
                 {
-                    await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + æ.Number + ". " + æ.Message, "Errore");
+                    await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Error " + ex.Number + ". " + ex.Message, "Errore");
                 }
             }
         }

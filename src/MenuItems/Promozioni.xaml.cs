@@ -8,7 +8,7 @@ namespace ZenbeRo.MenuItems
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Promozioni : ContentPage
 	{
-		byte[] array;
+		byte[] immagine;
 
 		public Promozioni()
 		{
@@ -38,12 +38,12 @@ namespace ZenbeRo.MenuItems
 						while (reader.Read())
 						{
 							// If several rows match, the last one read wins.
-							array = (byte[])reader[0];
+							immagine = (byte[])reader[0];
 						}
 					}
-					// If no row matches, array stays null and no image is shown.
-					if (array != null)
-						ImmaginePromozione.Source = ImageSource.FromStream(() => { return new MemoryStream(array); });
+					// If no row matches, the image stays null and none is shown.
+					if (immagine != null)
+						ImmaginePromozione.Source = ImageSource.FromStream(() => { return new MemoryStream(immagine); });
 				}
 			}
 			catch (MySql.Data.MySqlClient.MySqlException ex)

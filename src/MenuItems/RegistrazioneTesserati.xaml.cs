@@ -10,7 +10,7 @@ namespace ZenbeRo.MenuItems
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class RegistrazioneTesserati : ContentPage
 	{
-		private byte[] array;
+		private byte[] immaginePredefinita;
 
 		public RegistrazioneTesserati()
 		{
@@ -43,7 +43,7 @@ namespace ZenbeRo.MenuItems
 					{
 						while (reader.Read())
 						{
-							this.array = (Byte[])reader[0];
+							this.immaginePredefinita = (Byte[])reader[0];
 						}
 					}
 
@@ -62,7 +62,7 @@ namespace ZenbeRo.MenuItems
 					query.Parameters.AddWithValue("@codiceFiscale", codiceFiscale.Text.ToUpper());
 					query.Parameters.AddWithValue("@telefono", telefono.Text);
 					query.Parameters.AddWithValue("@password", Password.Cifra(password.Text));
-					query.Parameters.AddWithValue("@immagineProfilo", array);
+					query.Parameters.AddWithValue("@immagineProfilo", immaginePredefinita);
 					query.Parameters.AddWithValue("@scadenzaAbbonamento", scadenza);
 					query.ExecuteNonQuery();
 

@@ -187,10 +187,10 @@ namespace ZenbeRo.MenuItems
                     if (con.State == ConnectionState.Closed)
                     {
                         con.Open();
-                        var del = new MySqlCommand("UPDATE Schede SET Rinnovare=1 WHERE NumeroTessera=@numeroTessera AND NumeroProgramma=@numeroProgramma", con);
-                        del.Parameters.AddWithValue("@numeroTessera", MenuPage.mioAccount.NumeroTessera);
-                        del.Parameters.AddWithValue("@numeroProgramma", scheda.NumeroProgramma);
-                        del.ExecuteNonQuery();
+                        var cmd = new MySqlCommand("UPDATE Schede SET Rinnovare=1 WHERE NumeroTessera=@numeroTessera AND NumeroProgramma=@numeroProgramma", con);
+                        cmd.Parameters.AddWithValue("@numeroTessera", MenuPage.mioAccount.NumeroTessera);
+                        cmd.Parameters.AddWithValue("@numeroProgramma", scheda.NumeroProgramma);
+                        cmd.ExecuteNonQuery();
                         scheda.Rinnovare = true;
                         await UserDialogs.Instance.AlertAsync("Richiesta inviata");
                     }

@@ -70,10 +70,10 @@ namespace ZenbeRo.Models
             TipoImpugnatura.SelectedItem = arr[1];
             SingolaODoppia.SelectedItem = arr[2];
             // Index 3 holds the drawing's SelectedIndex; -1, nothing chosen, leaves the selection unset.
-            int imaginepresa = int.Parse(arr[3]);
-            if(imaginepresa>=0)
+            int disegno = int.Parse(arr[3]);
+            if(disegno>=0)
             {
-                DisegnoImpugnatura.SelectedIndex = imaginepresa;
+                DisegnoImpugnatura.SelectedIndex = disegno;
             }
             VolumeCB.Text = arr[4];
             // An empty superset field means no superset. Toggling the switch here runs

@@ -234,9 +234,9 @@ namespace ZenbeRo.Models
             View.Children.RemoveAt(id+1);
 
             int i = 0;
-            foreach (Esercizio or in ListaEserciziView)
+            foreach (Esercizio esercizio in ListaEserciziView)
             {
-                or.id = i;
+                esercizio.id = i;
                 i++;
             }
         }

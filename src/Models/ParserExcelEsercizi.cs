@@ -26,7 +26,7 @@ namespace ZenbeRo.Models
         /// line; blank lines are skipped. All rows or none: a line without ";" or a database error
         /// is shown and nothing of the file is kept.
         /// </summary>
-        public void Metodo(FileData f)
+        public void Carica(FileData f)
         {
             MySqlConnection con = new MySqlConnection(App.GetDatabaseParams());
 

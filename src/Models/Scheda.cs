@@ -244,10 +244,10 @@ namespace ZenbeRo.Models
         }
 
         /// <summary>
-        /// Same as LoadScheda, but picks the programme by its number x, regardless of its start
+        /// Same as LoadScheda, but picks the programme by its number, regardless of its start
         /// date.
         /// </summary>
-        public string LoadSchedaNumeroX(int idTesserato, int x)
+        public string LoadSchedaNumeroX(int idTesserato, int numeroProgramma)
         {
             string errore = "";
             MySqlConnection conn = new MySqlConnection(App.GetDatabaseParams());
@@ -260,7 +260,7 @@ namespace ZenbeRo.Models
                     string sql = "SELECT * FROM Schede WHERE NumeroTessera=@numeroTessera AND NumeroProgramma=@numeroProgramma";
                     MySqlCommand command = new MySqlCommand(sql, conn);
                     command.Parameters.AddWithValue("@numeroTessera", idTesserato);
-                    command.Parameters.AddWithValue("@numeroProgramma", x);
+                    command.Parameters.AddWithValue("@numeroProgramma", numeroProgramma);
                     using (MySqlDataReader reader = command.ExecuteReader())
                     {
                         while (reader.Read())

@@ -36,11 +36,11 @@ namespace ZenbeRo.MenuItems.SubMenu
                 if (con.State == System.Data.ConnectionState.Closed)
                 {
                     con.Open();
-                    MySqlCommand creaEsericzioCommand = new MySqlCommand("INSERT INTO `Esercizi` (`Nome`,`GruppoMuscolare`) VALUES (@nome,@gruppo)", con);
-                    creaEsericzioCommand.Parameters.AddWithValue("@nome", Nome.Text);
+                    MySqlCommand creaEsercizioCommand = new MySqlCommand("INSERT INTO `Esercizi` (`Nome`,`GruppoMuscolare`) VALUES (@nome,@gruppo)", con);
+                    creaEsercizioCommand.Parameters.AddWithValue("@nome", Nome.Text);
                     // The group is stored as the text of the selected item.
-                    creaEsericzioCommand.Parameters.AddWithValue("@gruppo", Gruppi.SelectedItem.ToString());
-                    creaEsericzioCommand.ExecuteNonQuery();
+                    creaEsercizioCommand.Parameters.AddWithValue("@gruppo", Gruppi.SelectedItem.ToString());
+                    creaEsercizioCommand.ExecuteNonQuery();
                     // The field is cleared only after the insert succeeds, so a failed insert
                     // leaves the name there to retry.
                     Nome.Text = "";

@@ -23,7 +23,7 @@ namespace ZenbeRo.MenuItems.SubMenu
             this.prenota.IsEnabled = orarioCompatibile(data, orario);
         }
 
-        private bool orarioCompatibile(DateTime dataSelezionata, string v)
+        private bool orarioCompatibile(DateTime dataSelezionata, string orario)
         {
             // Only the day of the month is compared, so a date in another month with the same day
             // number is also treated as today.
@@ -31,7 +31,7 @@ namespace ZenbeRo.MenuItems.SubMenu
             {
                 // The first two characters of the slot are read as the hour, e.g. "09:00" gives 9,
                 // so a slot is allowed while its hour has not yet ended.
-                if (int.Parse(v.Substring(0, 2)) < DateTime.Now.Hour)
+                if (int.Parse(orario.Substring(0, 2)) < DateTime.Now.Hour)
                 {
                     return false;
                 }

@@ -80,8 +80,8 @@ namespace ZenbeRo.MenuItems.SubMenu
 				listView.ItemsSource = prenotati;
 			else
 			{
-				var tmp = e.NewTextValue.ToLower().Replace(" ", string.Empty);
-				listView.ItemsSource = prenotati.Where(i => i.NomeCompleto.StartsWith(tmp));
+				var ricerca = e.NewTextValue.ToLower().Replace(" ", string.Empty);
+				listView.ItemsSource = prenotati.Where(i => i.NomeCompleto.StartsWith(ricerca));
 			}
 			listView.EndRefresh();
 		}
@@ -143,7 +143,7 @@ namespace ZenbeRo.MenuItems.SubMenu
 				await UserDialogs.Instance.AlertAsync("Selezionare prima un elemento", "Errore");
 			else
 			{
-				var tmp = (Prenotazione)listView.SelectedItem;
+				var prenotazione = (Prenotazione)listView.SelectedItem;
 				var con = new MySqlConnection(App.GetDatabaseParams());
 				try
 				{
@@ -152,16 +152,16 @@ namespace ZenbeRo.MenuItems.SubMenu
 						con.Open();
 						var tabella = data.DayOfYear == DateTime.Today.DayOfYear ? "PrenotazioniOggi" : "PrenotazioniDomani";
 						MySqlCommand comm = new MySqlCommand("DELETE FROM " + tabella + " WHERE NumeroTessera=@numeroTessera", con);
-						comm.Parameters.AddWithValue("@numeroTessera", tmp.NumeroTessera);
+						comm.Parameters.AddWithValue("@numeroTessera", prenotazione.NumeroTessera);
 						comm.ExecuteNonQuery();
 						// Removed locally only after the DELETE succeeds, so a failure keeps the
 						// row visible.
-						prenotati.Remove(tmp);
+						prenotati.Remove(prenotazione);
 					}
 				}
-				catch (MySqlException a)
+				catch (MySqlException ex)
 				{
-					await UserDialogs.Instance.AlertAsync(a.Message, "Errore");
+					await UserDialogs.Instance.AlertAsync(ex.Message, "Errore");
 				}
 				finally
 				{
