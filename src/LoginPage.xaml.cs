@@ -18,7 +18,7 @@ namespace ZenbeRo
 			tesserato = new Tesserato();
 			State = "";
 			InitializeComponent ();
-            username.Text = Settings.EmailSalvata;
+            username.Text = Settings.TesseraSalvata;
 		}
 
 		private async void Button_Clicked(object sender, EventArgs e)
@@ -30,11 +30,11 @@ namespace ZenbeRo
 			}
 			if (Ricordami.IsToggled)
 			{
-				Settings.EmailSalvata = username.Text.Trim();
+				Settings.TesseraSalvata = username.Text.Trim();
 			}
 			else
 			{
-				Settings.EmailSalvata = String.Empty;
+				Settings.TesseraSalvata = String.Empty;
 				Settings.PasswordSalvata = String.Empty;
 			}
 			Login(username.Text.Trim(), password.Text.Trim());
@@ -53,7 +53,7 @@ namespace ZenbeRo
 				return;
 			}
             Ricordami.IsToggled = false;
-            Settings.EmailSalvata = String.Empty;
+            Settings.TesseraSalvata = String.Empty;
             Settings.PasswordSalvata = String.Empty;
             await UserDialogs.Instance.AlertAsync("I dati non sono corretti. Riprovare", "Errore", "OK");
 			return;

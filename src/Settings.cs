@@ -15,24 +15,24 @@ namespace ZenbeRo
         }
 
         #region Setting Constants
-        private const string EmailKey = "email";
-        private static readonly string EmailDefault = "";
+        private const string TesseraKey = "email";    // the card number, under the key devices already keep
+        private static readonly string TesseraDefault = "";
 
         private const string PasswordKey = "password";
         private static readonly string PasswordDefault = "";
 
         #endregion
 
-        public static string EmailSalvata
+        public static string TesseraSalvata
         {
             get
             {
-                return AppSettings.GetValueOrDefault(EmailKey, EmailDefault);
+                return AppSettings.GetValueOrDefault(TesseraKey, TesseraDefault);
             }
             set
             {
 
-                AppSettings.AddOrUpdateValue(EmailKey, value);
+                AppSettings.AddOrUpdateValue(TesseraKey, value);
             }
         }
 
