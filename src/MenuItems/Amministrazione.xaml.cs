@@ -103,9 +103,9 @@ namespace ZenbeRo.MenuItems
         IList GetElencoRuoli()
         {
             List<AccountType> elenco = new List<AccountType>();
-            for (int i = 1; i < 5; i++)
+            for (AccountType ruolo = AccountType.superadmin; ruolo < AccountType.tesserato; ruolo++)
             {
-                elenco.Add((AccountType)i);
+                elenco.Add(ruolo);
             }
             return elenco;
         }

@@ -137,7 +137,7 @@ namespace ZenbeRo.MenuItems
             }
             catch (MySqlException ex)
             {
-                if (ex.Number==1062)
+                if (ex.Number == (int)MySqlErrorCode.DuplicateKeyEntry)
                 {
                     await UserDialogs.Instance.AlertAsync("Numero di tessera già registrato", "Errore");
                     return;

@@ -226,7 +226,7 @@ namespace ZenbeRo.MenuItems
             }
             catch (MySqlException ex)
             {
-                if (ex.Number == 1062)
+                if (ex.Number == (int)MySqlErrorCode.DuplicateKeyEntry)
                 {
                     await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Impossibile prenotarsi due volte per lo stesso giorno", "Errore");
                     return;

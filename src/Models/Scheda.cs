@@ -95,9 +95,9 @@ namespace ZenbeRo.Models
             }
             catch (MySqlException ex)
             {
-                // MySQL error 1062 is a duplicate key, meaning this card and programme number pair
+                // A duplicate key means that this card and programme number pair
                 // is already stored.
-                if(ex.Number == 1062)
+                if(ex.Number == (int)MySqlErrorCode.DuplicateKeyEntry)
                 {
                     errore = "Programma duplicato nel database";
                 }
