@@ -131,10 +131,8 @@ namespace ZenbeRo
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            Notifiche notification = new Notifiche();
-
             // A separate Notifiche page is built only to count pending requests.
-            if (notification.GetRichieste() > 0)
+            if (new Notifiche().GetRichieste() > 0)
             {
                 notifiche.Text = "Notifiche (Nuove)";
             }

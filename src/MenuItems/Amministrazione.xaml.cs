@@ -66,8 +66,7 @@ namespace ZenbeRo.MenuItems
         /// </summary>
         private async void AggiungiStaff_Clicked(object sender, EventArgs e)
         {
-             var rs = new RicercaPerStaff(this);
-             await Navigation.PushAsync(rs);
+             await Navigation.PushAsync(new RicercaPerStaff(this));
         }
 
         /// <summary>
@@ -88,10 +87,10 @@ namespace ZenbeRo.MenuItems
                 }
                 GrigliaStaff.Children.Add(picker, 1,i);
                 var b1 = new Button { Text = "Salva", ClassId = i+"" };
-                b1.Clicked += (sender, args) => { Salva(sender, args); };
+                b1.Clicked += Salva;
                 GrigliaStaff.Children.Add(b1, 2, i);
                 var b2 = new ImageButton { Source = "trash.png", ClassId = i + "" };
-                b2.Clicked += (sender, args) => { Elimina(sender, args); };
+                b2.Clicked += Elimina;
                 GrigliaStaff.Children.Add(b2, 3, i);
             }
         }
@@ -118,7 +117,7 @@ namespace ZenbeRo.MenuItems
         {
             int index = int.Parse(((Button)sender).ClassId);
             var elementi = GrigliaStaff.Children.ToList();
-            if ((int)MenuPage.mioAccount.Ruolo >= (int)staff[index].Ruolo)
+            if (MenuPage.mioAccount.Ruolo >= staff[index].Ruolo)
             {
                 await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Privilegi insufficienti", "Errore");
             }
@@ -162,8 +161,7 @@ namespace ZenbeRo.MenuItems
         public async void Elimina(object sender, EventArgs args)
         {
             int index = int.Parse(((ImageButton)sender).ClassId);
-            var elementi = GrigliaStaff.Children.ToList();
-            if ((int)staff[index].Ruolo > -1 && (int)MenuPage.mioAccount.Ruolo >= (int)staff[index].Ruolo)
+            if ((int)staff[index].Ruolo > -1 && MenuPage.mioAccount.Ruolo >= staff[index].Ruolo)
             {
                 await Acr.UserDialogs.UserDialogs.Instance.AlertAsync("Privilegi insufficienti", "Errore");
             }
@@ -299,8 +297,7 @@ namespace ZenbeRo.MenuItems
         /// </summary>
         private async void VisualizzaStatistiche(object sender, EventArgs e)
         {
-            var stat = new SubMenu.Statistiche(staff);
-            await Navigation.PushAsync(stat);
+            await Navigation.PushAsync(new SubMenu.Statistiche(staff));
         }
 
         /// <summary>

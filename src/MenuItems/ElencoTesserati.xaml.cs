@@ -131,8 +131,7 @@ namespace ZenbeRo.MenuItems
                     {
                         while (reader.Read())
                         {
-                            Tesserato t = new Tesserato { NumeroTessera = (int)reader[0], NomeCompletoIstruttore = (string)reader[1] + " " + (string)reader[2], Ruolo = AccountType.istruttore };
-                            istruttori.Add(t);
+                            istruttori.Add(new Tesserato { NumeroTessera = (int)reader[0], NomeCompletoIstruttore = (string)reader[1] + " " + (string)reader[2], Ruolo = AccountType.istruttore });
                         }
                     }
                 }

@@ -152,8 +152,7 @@ namespace ZenbeRo.MenuItems
                 string action = await UserDialogs.Instance.ActionSheetAsync("", "Annulla", "ELIMINA", null, "Vai a");
                 if (action == "ELIMINA")
                 {
-                    bool result = await UserDialogs.Instance.ConfirmAsync("Sei sicuro di voler eliminare questa notifica?", "Conferma eliminazione", "Elimina", "Annulla");
-                    if (result == true)
+                    if (await UserDialogs.Instance.ConfirmAsync("Sei sicuro di voler eliminare questa notifica?", "Conferma eliminazione", "Elimina", "Annulla"))
                     {
                         EliminaNotifica(tess, r);
                     }

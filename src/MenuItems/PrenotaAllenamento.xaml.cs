@@ -289,9 +289,7 @@ namespace ZenbeRo.MenuItems
 
             string data = item.Substring(32, 5);
 
-            bool conferma= await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync("Disdire prenotazione?", "Attenzione", "DISDICI", "Annulla");
-
-            if (conferma)
+            if (await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync("Disdire prenotazione?", "Attenzione", "DISDICI", "Annulla"))
             {
                 string table = DateTime.ParseExact(data, "dd/MM", null) == DateTime.Today ? "PrenotazioniOggi" : "PrenotazioniDomani";
 

@@ -80,7 +80,7 @@ namespace ZenbeRo.MenuItems
 
         async void elimina_Clicked(object sender, EventArgs e)
         {
-            MenuItem mi = ((MenuItem)sender);
+            MenuItem mi = (MenuItem)sender;
 
             if (await UserDialogs.Instance.ConfirmAsync("Eliminare " +((Servizio)mi.CommandParameter).Titolo + "?", "Elimina servizio", "Ok", "Annulla"))
             {
@@ -117,7 +117,7 @@ namespace ZenbeRo.MenuItems
 
         async void modifica_Clicked(object sender, EventArgs e)
         {
-            MenuItem mi = ((MenuItem)sender);
+            MenuItem mi = (MenuItem)sender;
 
             await Navigation.PushAsync(new CaricaNuovoServizio(lista, (Servizio)mi.CommandParameter));
         }

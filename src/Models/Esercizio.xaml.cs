@@ -43,8 +43,7 @@ namespace ZenbeRo.Models
             EserciziCB.ComboBoxSource = ListaEsercizi;
             TipoImpugnatura.ComboBoxSource = ListaImpugnature;
             SingolaODoppia.ComboBoxSource = ImpugnaturaSingolaODoppia;
-            SbarreViewModel sviewmodel = new SbarreViewModel();
-            DisegnoImpugnatura.DataSource = sviewmodel.SbarreCollection;
+            DisegnoImpugnatura.DataSource = new SbarreViewModel().SbarreCollection;
             VolumeCB.ComboBoxSource = ListaVolumi;
             Recupero.Text = MenuItems.SubMenu.ModificaProgramma.RecuperoPredefinito;
         }
@@ -60,8 +59,7 @@ namespace ZenbeRo.Models
             EserciziCB.ComboBoxSource = ListaEsercizi;
             TipoImpugnatura.ComboBoxSource = ListaImpugnature;
             SingolaODoppia.ComboBoxSource = ImpugnaturaSingolaODoppia;
-            SbarreViewModel sviewmodel = new SbarreViewModel();
-            DisegnoImpugnatura.DataSource = sviewmodel.SbarreCollection;
+            DisegnoImpugnatura.DataSource = new SbarreViewModel().SbarreCollection;
             VolumeCB.ComboBoxSource = ListaVolumi;
             // Fields are read by position in the order GetStringaEsercizio writes them, so both
             // must change together. A comma inside any text shifts every later field.
@@ -110,7 +108,7 @@ namespace ZenbeRo.Models
             return  $"{EserciziCB.Text}," +
                     $"{TipoImpugnatura.Text}," +
                     $"{SingolaODoppia.Text}," +
-                    $"{DisegnoImpugnatura.SelectedIndex.ToString()}," +
+                    $"{DisegnoImpugnatura.SelectedIndex}," +
                     $"{VolumeCB.Text}," +
                     $"{SupersetCount.Text}," +
                     $"{Recupero.Text}£";

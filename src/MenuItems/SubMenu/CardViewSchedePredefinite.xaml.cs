@@ -22,11 +22,10 @@ namespace ZenbeRo.MenuItems.SubMenu
 
             for (int i = schede.Count - 1; i >= 0; i--)
             {
-                SchedaPersonale v = new SchedaPersonale(schede[i]);
                 CardLayout.Children.Add(new SfCardView()
                 {
                     Padding = 5,
-                    Content = v.GetViewStorico()
+                    Content = new SchedaPersonale(schede[i]).GetViewStorico()
                     
                 });
             }

@@ -18,7 +18,7 @@ namespace ZenbeRo.MenuItems.SubMenu
             // The bytes are captured once so that each call of the stream factory opens a fresh
             // stream over the same data.
             byte[] fileData = file.DataArray;
-            Immagine.Source = Xamarin.Forms.ImageSource.FromStream(() => new MemoryStream(fileData));
+            Immagine.Source = ImageSource.FromStream(() => new MemoryStream(fileData));
         }
 
         void Immagine_ImageSaving(object sender, Syncfusion.SfImageEditor.XForms.ImageSavingEventArgs args)
@@ -26,8 +26,7 @@ namespace ZenbeRo.MenuItems.SubMenu
             // Cancelling stops the editor from saving the file itself; the edited stream is handed
             // to the profile instead.
             args.Cancel = true;
-            Stream stream = args.Stream;
-            profilo.SalvaImmagine(stream);
+            profilo.SalvaImmagine(args.Stream);
             // The pop is not awaited, so the page starts closing without waiting for the
             // navigation to finish.
             Navigation.PopAsync();

@@ -12,7 +12,7 @@ namespace ZenbeRo.MenuItems.SubMenu
     public partial class ModificaProgramma : CarouselPage
     {
         #region Attributi
-        public ZenbeRo.MenuItems.Views.Tesserato tesserato;
+        public Tesserato tesserato;
         private int NumSedute = 0;
         private StoricoProgrammi StoricoProgrammi;
         public string frequenza;
@@ -309,11 +309,10 @@ namespace ZenbeRo.MenuItems.SubMenu
             for (int i = StoricoProgrammi.numeroProgrammi; i > 0; i--)
             {
                 SchedaPersonale s = new SchedaPersonale(tesserato.NumeroTessera,i);
-                var Cards = CardLayout.Children;
                 Syncfusion.XForms.Cards.SfCardView sfCardView = new Syncfusion.XForms.Cards.SfCardView();
                 sfCardView.Padding = 5;
                 sfCardView.Content = s.GetViewStorico();
-                Cards.Add(sfCardView);
+                CardLayout.Children.Add(sfCardView);
             }
         }
 

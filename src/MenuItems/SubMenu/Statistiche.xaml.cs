@@ -121,8 +121,8 @@ namespace ZenbeRo.MenuItems.SubMenu
                 {
                     Nome = ist.Nome,
                     Cognome = ist.Cognome,
-                    NumTesserati = lista.Count().ToString() ?? "",
-                    NumSchedeTotali = schedeTotali.ToString() ?? ""
+                    NumTesserati = lista.Count().ToString(),
+                    NumSchedeTotali = schedeTotali.ToString()
                 });
 
             }
