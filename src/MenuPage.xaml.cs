@@ -19,8 +19,6 @@ namespace ZenbeRo
             // startup, and any later code reading this static field, see the signed-in account.
             mioAccount = account;
             InitializeComponent();
-            // Nome exists only after InitializeComponent has run. The greeting assumes the
-            // account's Nome and Cognome are set.
             Nome.Text = "Carichiamo!\n" + mioAccount.Nome + " " + mioAccount.Cognome;
             ProfilaApp(mioAccount.Ruolo);
         }

@@ -3,9 +3,6 @@ using System.Runtime.Serialization;
 
 namespace ZenbeRo.Eccezioni
 {
-    /// <summary>
-    /// No access modifier, so the class is internal.
-    /// </summary>
     [Serializable]
     class CampiNonCompilatiException : Exception
     {

@@ -8,7 +8,6 @@ namespace ZenbeRo.MenuItems
     {
         public Corsi()
         {
-            // Builds the layout from Corsi.xaml; without it the page stays blank.
             InitializeComponent();
         }
     }

@@ -34,8 +34,6 @@ namespace ZenbeRo.Models
             this.padre = padre;
             this.id = id;
             this.ListaEsercizi = ListaEsercizi;
-            // The named controls exist only after InitializeComponent, so every assignment below
-            // must follow it.
             InitializeComponent();
 
             View.BackgroundColor = Color.White;

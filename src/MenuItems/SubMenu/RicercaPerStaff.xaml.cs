@@ -36,7 +36,6 @@ namespace ZenbeRo.MenuItems.SubMenu
             MySqlConnection con = new MySqlConnection(App.GetDatabaseParams());
             try
             {
-                // A freshly created connection is always closed, so this block runs on every call.
                 if (con.State == System.Data.ConnectionState.Closed)
                 {
                     con.Open();
@@ -75,7 +74,6 @@ namespace ZenbeRo.MenuItems.SubMenu
             }
             finally
             {
-                // Runs even after a failure, so each search closes its own connection.
                 con.Close();
             }
         }

@@ -61,8 +61,6 @@ namespace ZenbeRo.MenuItems.SubMenu
             }
             catch (MySqlException ex)
             {
-                // Async void: the alert is awaited only inside this method, and the caller
-                // continues without waiting for it.
                 await Acr.UserDialogs.UserDialogs.Instance.AlertAsync
                 ("Error " + ex.Number + ". " + ex.Message, "Errore");
             }
