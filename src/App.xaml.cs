@@ -16,9 +16,9 @@ namespace ZenbeRo
             InitializeComponent();
 
 
-            if (!String.IsNullOrEmpty(Settings.TesseraSalvata) && !String.IsNullOrEmpty(Settings.PasswordSalvata))
+            if (!String.IsNullOrEmpty(Settings.TesseraSalvata) && !String.IsNullOrEmpty(Settings.ChiaveSalvata))
             {
-                LoginPage.Login(Settings.TesseraSalvata, Settings.PasswordSalvata, true);
+                LoginPage.Login(Settings.TesseraSalvata, Settings.ChiaveSalvata, true);
                 if (LoginPage.State == "Accesso completato")
                 {
                     MainPage = new MenuPage(LoginPage.tesserato);

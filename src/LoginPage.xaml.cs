@@ -35,14 +35,14 @@ namespace ZenbeRo
 			else
 			{
 				Settings.TesseraSalvata = String.Empty;
-				Settings.PasswordSalvata = String.Empty;
+				Settings.ChiaveSalvata = String.Empty;
 			}
 			Login(username.Text.Trim(), password.Text.Trim());
 			if (State == "Accesso completato")
 			{
 				// Ricordami keeps the password's key, never the password (see Password)
 				if (Ricordami.IsToggled)
-					Settings.PasswordSalvata = Password.Chiave(password.Text.Trim(), tesserato.Password);
+					Settings.ChiaveSalvata = Password.Chiave(password.Text.Trim(), tesserato.Password);
 				Application.Current.MainPage = new MenuPage(tesserato);
 				return;
 			}
@@ -54,7 +54,7 @@ namespace ZenbeRo
 			}
             Ricordami.IsToggled = false;
             Settings.TesseraSalvata = String.Empty;
-            Settings.PasswordSalvata = String.Empty;
+            Settings.ChiaveSalvata = String.Empty;
             await UserDialogs.Instance.AlertAsync("I dati non sono corretti. Riprovare", "Errore", "OK");
 			return;
 		}

@@ -120,8 +120,8 @@ namespace ZenbeRo
         //Esegue il logout e porta alla pagina di login
         void Logout(object sender, EventArgs e)
         {
-            // Clearing the saved password stops the next start from signing in again with it.
-            Settings.PasswordSalvata = string.Empty;
+            // Clearing the saved key stops the next start from signing in again with it.
+            Settings.ChiaveSalvata = string.Empty;
             // Replacing MainPage drops this menu page together with its pages.
             Application.Current.MainPage = new NavigationPage(new LoginPage());
         }

@@ -18,8 +18,8 @@ namespace ZenbeRo
         private const string TesseraKey = "email";    // the card number, under the key devices already keep
         private static readonly string TesseraDefault = "";
 
-        private const string PasswordKey = "password";
-        private static readonly string PasswordDefault = "";
+        private const string ChiaveKey = "password";    // under the key devices already keep
+        private static readonly string ChiaveDefault = "";
 
         #endregion
 
@@ -37,16 +37,16 @@ namespace ZenbeRo
         }
 
         // Ricordami's key of the password (Password.Chiave), never the password itself
-        public static string PasswordSalvata
+        public static string ChiaveSalvata
         {
             get
             {
-                return AppSettings.GetValueOrDefault(PasswordKey, PasswordDefault);
+                return AppSettings.GetValueOrDefault(ChiaveKey, ChiaveDefault);
             }
             set
             {
 
-                AppSettings.AddOrUpdateValue(PasswordKey, value);
+                AppSettings.AddOrUpdateValue(ChiaveKey, value);
             }
         }
     }

@@ -20,7 +20,7 @@ namespace ZenbeRo.Tests
             Tesserato(1, ruolo: "2", password: "segreta");
 
             Usa("scrivi 1 1", "scrivi 2 segreta", "tocca 3", "tocca Login");
-            string salvata = Settings.PasswordSalvata;
+            string salvata = Settings.ChiaveSalvata;
             string avvio = Usa("menu", "tocca Logout");
             string dopoLogout = Usa();
 
@@ -29,7 +29,7 @@ namespace ZenbeRo.Tests
             Assert.Contains("> tocca Logout\n\n==== Palestra Demo", avvio);
             Assert.StartsWith("\n==== Palestra Demo", dopoLogout);
             // what the database keeps, or a key no longer valid, signs no one in
-            Settings.PasswordSalvata = (string)Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=1");
+            Settings.ChiaveSalvata = (string)Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=1");
             Assert.StartsWith("\n==== Palestra Demo", Usa());
         }
 
@@ -137,7 +137,7 @@ namespace ZenbeRo.Tests
             Tesserato(5);
 
             Assert.Contains("*** Password modificata", Usa(Accedi(5).Concat(CambiaPw).ToArray()));
-            Assert.Equal("", Settings.PasswordSalvata);
+            Assert.Equal("", Settings.ChiaveSalvata);
             Assert.Contains("==== Prenota un allenamento", Usa(Accedi(5, "nuova")));
             Assert.DoesNotContain("nuova", (string)Sql("SELECT Password FROM Tesserati WHERE NumeroTessera=5"));
 

@@ -23,7 +23,7 @@ namespace ZenbeRo.Tests
         {
             foreach (var tabella in new[] { "Tesserati", "Schede", "SchedePredefinite", "PrenotazioniOggi", "PrenotazioniDomani", "Esercizi", "Avvisi", "Servizi", "GiorniChiusura" })
                 Sql("DELETE FROM " + tabella);
-            Settings.TesseraSalvata = Settings.PasswordSalvata = "";
+            Settings.TesseraSalvata = Settings.ChiaveSalvata = "";
         }
 
         // Runs the host on these input lines and returns all that it printed.

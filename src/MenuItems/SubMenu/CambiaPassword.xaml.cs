@@ -65,9 +65,9 @@ namespace ZenbeRo.MenuItems.SubMenu
                         string salvata = Password.Cifra(nuova.Text);
                         comm.Parameters.AddWithValue("@nuovaPassword", salvata);
                         comm.ExecuteNonQuery();
-                        if (!String.IsNullOrEmpty(Settings.PasswordSalvata))
+                        if (!String.IsNullOrEmpty(Settings.ChiaveSalvata))
                         {
-                            Settings.PasswordSalvata = Password.Chiave(nuova.Text, salvata);
+                            Settings.ChiaveSalvata = Password.Chiave(nuova.Text, salvata);
                         }
                         await UserDialogs.Instance.AlertAsync("Password modificata");
                     }
