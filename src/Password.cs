@@ -25,6 +25,12 @@ namespace ZenbeRo
             return salvata + Impronta(Chiave(password, salvata));
         }
 
+        /// <summary>A new 8-character password, as registration and recovery give one.</summary>
+        public static string Genera()
+        {
+            return Guid.NewGuid().ToString("N").Replace("1", "").Replace("o", "").Replace("0", "").Substring(0, 8);
+        }
+
         /// <summary>The key of a password with the salt of a stored value: what Ricordami keeps.</summary>
         public static string Chiave(string password, string salvata)
         {

@@ -19,7 +19,7 @@ namespace ZenbeRo.MenuItems
 
 		private void GeneraPassword(object sender, EventArgs e)
 		{
-			password.Text = System.Guid.NewGuid().ToString("N").Replace("1", "").Replace("o", "").Replace("0", "").Substring(0, 8);
+			password.Text = Password.Genera();
 		}
 
 		private async void Registra(object sender, EventArgs e)

@@ -35,7 +35,7 @@ namespace ZenbeRo.MenuItems.SubMenu
                     {
                         while (reader.Read())
                         {
-                            password = System.Guid.NewGuid().ToString("N").Replace("1", "").Replace("o", "").Replace("0", "").Substring(0, 8);
+                            password = Password.Genera();
                         }
                     }
                     // The stored password can't be read back (see Password): a new one takes its place.
